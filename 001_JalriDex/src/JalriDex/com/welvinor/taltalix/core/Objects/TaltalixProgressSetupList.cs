@@ -1,0 +1,118 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using JalriDex.com.welvinor.taltalix.core.Analytics;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
+using com.welvinor.taltalix.core;
+
+namespace JalriDex.com.welvinor.taltalix.core.Objects
+{
+    public class TaltalixProgressSetupList : TaltalixReplicationObject
+    {
+        // consts for <see cref="#getTransferType()"/>
+        public const int TRANSFER_TYPE_DATA_CLASSES_LIGHT = 0;
+        public const int TRANSFER_TYPE_DATA_CLASSES_HEAVY = 1;
+
+        private JArray dataListTransfering
+        {
+            get;
+            set;
+        }
+        private JArray dataListSkipped
+        {
+            get;
+            set;
+        }
+
+        public TaltalixProgressSetupList(JObject jsonData)
+            : base(jsonData, 101)
+        {
+        }
+
+        public TaltalixProgressSetupList()
+            : base(new JObject(), 101)
+        {
+            dataListTransfering = new JArray();
+            dataListSkipped = new JArray();
+
+            jsonObject["progress.setup.key.list"] = dataListTransfering;
+            jsonObject["progress.setup.key.skipped.list"] = dataListSkipped;
+        }
+
+        public void AddTransferringItem(string dataName, int dataType, int count)
+        {
+            JObject newItem = new JObject();
+            newItem[TaltalixClassDefinitions.CLASS_DEFINITION_KEY_LABEL] = dataName;
+            newItem[TaltalixClassDefinitions.CLASS_DEFINITION_KEY_TYPE] = dataType;
+            newItem["data.count"] = count;
+            newItem["data.bytes"] = 0;
+
+            dataListTransfering.Add(newItem);
+        }
+
+        public void AddSkippedItem(string dataName, int dataType, int count)
+        {
+            JObject newItem = new JObject();
+            newItem[TaltalixClassDefinitions.CLASS_DEFINITION_KEY_LABEL] = dataName;
+            newItem[TaltalixClassDefinitions.CLASS_DEFINITION_KEY_TYPE] = dataType;
+            newItem["data.count"] = count;
+            newItem["data.bytes"] = 0;
+
+            dataListSkipped.Add(newItem);
+        }
+
+        public void AddTotalCount(int count)
+        {
+            jsonObject["data.count"] = count;
+        }
+
+        public void SetTransferType(int type)
+        {
+            this.jsonObject["progress.setup.key.transfer.type"] = type;
+        }
+
+        public int getTotalCount()
+        {
+            var dataCount = (Int32)jsonObject.GetValue("data.count");
+            return dataCount;
+        }
+
+        public int getTransferType()
+        {
+            var transferType = (Int32)jsonObject.GetValue("progress.setup.key.transfer.type");
+            return transferType;
+        }
+
+        public List<TaltalixProgressSetupItem> getDataList()
+        {
+            var dataList = (JArray)jsonObject.GetValue("progress.setup.key.list");
+
+            IEnumerator<JToken> tokenEnum = dataList.GetEnumerator();
+            var items = new List<TaltalixProgressSetupItem>();
+
+            while (tokenEnum.MoveNext())
+            {
+                var itemObject = (JObject)tokenEnum.Current;
+                items.Add(new TaltalixProgressSetupItem(itemObject));
+            }
+
+            return items;
+        }
+
+        public Array getSkippedDataList()
+        {
+            var skippedArray = (byte[])jsonObject.GetValue("progress.setup.key.skipped.list");
+            return skippedArray;
+        }
+
+        public override string ToString()
+        {
+            return jsonObject.ToString(Formatting.None);
+        }
+
+
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+
+namespace com.welvinor.taltalix.core.Objects
+{
+    public class TaltalixPeerDevice : IEquatable<TaltalixPeerDevice>
+    {
+        public TaltalixPeerDevice()
+        {
+        }
+
+        public TaltalixPeerDevice(String jsonString)
+        {
+            var jsonObject = Newtonsoft.Json.Linq.JObject.Parse(jsonString);
+            ipAddress = jsonObject.Value<string>("ipAddress");
+            manufacture = jsonObject.Value<string>("manufacture");
+            model = jsonObject.Value<string>("model");
+            imei = jsonObject.Value<string>("deviceID");
+            uuid = jsonObject.Value<string>("uuid");
+            os = jsonObject.Value<string>("WindowsPhone");
+            osVerison = jsonObject.Value<string>("os.version");
+            alljoynSupported = jsonObject.Value<string>("AllJoynSupported");
+            applicationDomain = jsonObject.Value<string>("appplicationDomain");
+        }
+
+        public string ipAddress { get; set; }
+
+        public string manufacture { get; set; }
+
+        public string model { get; set; }
+
+        public string imei { get; set; }
+
+        public string uuid { get; set; }
+
+        public string os { get; set; }
+
+        public string osVerison { get; set; }
+
+        public string applicationDomain { get; set; }
+
+        public string alljoynSupported { get; set; }
+
+        public string DisplayName
+        {
+            get
+            {
+                String hostName = null;
+                if (model.Contains(manufacture))
+                {
+                    hostName = model + "_" + uuid;
+                }
+                else
+                {
+                    hostName = manufacture + "_" + model + "_" + uuid; ;
+                }
+                
+                return hostName.Replace(" ", "_");
+            }
+        }
+
+        public string DisplayNameWithoutUUID
+        {
+            get
+            {
+                if (model.Contains(manufacture))
+                {
+                    return model;
+                }
+                else
+                {
+                    return manufacture + "_" + model;
+                }
+            }
+        }
+
+        public String getGroupName()
+        {
+            String groupName = this.manufacture + "." + this.model + "._" + uuid;
+            return allJoynCompliantChars(groupName);
+        }
+
+        private String allJoynCompliantChars(String s)
+        {
+            return s.Replace(" ", "").Replace("_", "").Replace(";", "");
+        }
+
+        public bool Equals(TaltalixPeerDevice other)
+        {
+            if (this.manufacture == other.manufacture && this.model == other.model &&
+                this.imei == other.imei && this.uuid == other.uuid)
+            {
+                return true;
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace com.welvinor.taltalix.managers
+{
+    public sealed class AvatarCreatedEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,79 @@
+using System.Diagnostics;
+using com.welvinor.taltalix.core;
+using com.welvinor.taltalix.core.Objects;
+using JalriDex.com.welvinor.taltalix.core.Objects;
+
+namespace com.welvinor.taltalix.managers
+{
+    public class TaltalixAudioManager : TaltalixMediaManager
+    {
+        #region CLASS CONSTRUCTORS / DE-CONSTRUCTORS
+
+        private static string TAG = "TaltalixAudioManager";
+
+        #endregion
+
+
+        #region OVERRIDDEN METHODS
+
+        public override int ClassType
+        {
+            get { return 12; }
+        }
+
+        public override int ClassVersion
+        {
+            get { return 1; }
+        }
+
+        public override string ClassLabel
+        {
+            get { return "Music"; }
+        }
+
+        public override void InitDataAsync()
+        {
+            uiDelegate.dataCountReadUpdate(this.count, this.ClassType, this.ClassLabel);
+            uiDelegate.dataCountReadComplete(this.count, this.ClassType, this.ClassLabel);
+        }
+
+        public override void StartTransfer()
+        {
+            throw new System.Exception("Not implemented");
+        }
+
+        public override void CancelTransfer()
+        {
+            throw new System.Exception("Not implemented");
+        }
+
+        /// <summary>
+        /// To handle object received
+        /// </summary>
+        /// <param name="obj"></param>
+        public override void HandleObjectReceived(TaltalixReplicationObject obj)
+        {
+            if (obj.ClassType() == this.ClassType)
+            {
+                var audioAppObject = (TaltalixAudioObject)obj;
+
+                SaveAudio(audioAppObject);
+                this.count++;
+                Debug.WriteLine(TAG + "Received Audio count is: " + this.count);
+                this.NotifyPropertyChanged("DisplayString");
+                this.uiDelegate.dataCountUpdated(this.count, this.ClassType);
+            }
+        }
+
+        /// <summary>
+        /// To Save Audio Info
+        /// </summary>
+        /// <param name="appObject"></param>
+        private void SaveAudio(TaltalixAudioObject appObject)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,6 @@
+namespace com.welvinor.taltalix.managers
+{
+    public abstract class TaltalixMediaManager : TaltalixDataManager
+    {
+    }
+}
