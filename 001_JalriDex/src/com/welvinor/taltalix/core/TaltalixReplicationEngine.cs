@@ -9,7 +9,9 @@ using System.Collections.Generic;
 using JalriDex.com.welvinor.taltalix.core.Objects;
 using com.welvinor.taltalix.core.Objects;
 using Ailon.WP.Utils;
-using JalriDex.com.welvinor.taltalix.core.Messages;
+using System.Diagnostics;
+using System.IO;
+using System.IO.IsolatedStorage;
 
 namespace com.welvinor.taltalix.core
 {
@@ -191,6 +193,33 @@ namespace com.welvinor.taltalix.core
             {
                 this.replicationClient.didReceiveObject(replicationObject);
             }
+        }
+
+        /// <summary>
+        /// The peer asks whether a file of this length is in the app's own storage.
+        /// </summary>
+        internal bool didReceiveDoesFileExist(string filepath, long filelength)
+        {
+            using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (!storage.FileExists(filepath))
+                {
+                    return false;
+                }
+
+                using (IsolatedStorageFileStream file = storage.OpenFile(filepath, FileMode.Open, FileAccess.Read))
+                {
+                    return file.Length == filelength;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The peer confirms a file it received. This phone sends no files, so the confirmation is only logged.
+        /// </summary>
+        internal void didReceiveFileReceived(string filepath, long filelength)
+        {
+            Debug.WriteLine("TaltalixReplicationEngine: peer received file " + filepath + " (" + filelength + " bytes)");
         }
 
         internal void didReceivePrepareToReceive(JObject jsonPayload)

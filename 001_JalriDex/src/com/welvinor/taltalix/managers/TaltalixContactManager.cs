@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Windows;
 using Microsoft.Phone.UserData;
-using System.Windows.Resources;
 using Microsoft.Phone;
 using System.Windows.Media.Imaging;
 using System.Runtime.InteropServices.WindowsRuntime;

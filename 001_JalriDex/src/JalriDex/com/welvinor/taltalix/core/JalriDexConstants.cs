@@ -1,16 +1,11 @@
 using System;
 
 
-using com.welvinor.taltalix.core.Error;
 using Newtonsoft;
 
 using JalriDex.com.welvinor.taltalix.core.Analytics;
 
 using com.welvinor.taltalix.managers;
-using com.welvinor.taltalix.core.Application;
-using com.welvinor.taltalix.core.File;
-using com.welvinor.taltalix.core.Notifications;
-using com.welvinor.taltalix.core.Settings;
 
 
 

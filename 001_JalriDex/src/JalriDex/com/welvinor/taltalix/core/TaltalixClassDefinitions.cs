@@ -4,11 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using com.welvinor.taltalix.core;
 using com.welvinor.taltalix.managers;
-using com.welvinor.taltalix.core.Application;
-using com.welvinor.taltalix.core.File;
-using com.welvinor.taltalix.core.Notifications;
-using com.welvinor.taltalix.core.Settings;
-using com.welvinor.taltalix.core.Error;
 
 using Newtonsoft;
 using com.welvinor.taltalix.core.Objects;

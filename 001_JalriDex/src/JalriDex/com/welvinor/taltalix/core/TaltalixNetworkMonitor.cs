@@ -1,7 +1,5 @@
 using System;
 using System.Net.Sockets;
-using com.welvinor.taltalix.core.Error;
-using com.welvinor.taltalix.core.File;
 using Windows.Networking;
 using Windows.Networking.Sockets;
 using Windows.Storage.Streams;

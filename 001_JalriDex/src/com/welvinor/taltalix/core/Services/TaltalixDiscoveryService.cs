@@ -12,6 +12,7 @@ using System.Diagnostics;
 using com.welvinor.taltalix.core;
 using JalriDex.com.welvinor.taltalix.core;
 using JalriDex.com.welvinor.taltalix.core.Analytics;
+using JalriDex.com.welvinor.taltalix.core.Objects;
 
 namespace com.welvinor.taltalix.core.Services
 {

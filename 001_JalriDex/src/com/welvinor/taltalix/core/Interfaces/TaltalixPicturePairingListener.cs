@@ -1,0 +1,8 @@
+namespace com.welvinor.taltalix.core.Interfaces
+{
+    public interface TaltalixPicturePairingListener
+    {
+        void ShowPicturePairing();
+        void ReceivedCompletePicturePairing();
+    }
+}

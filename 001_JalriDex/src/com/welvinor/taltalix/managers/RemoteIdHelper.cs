@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Windows.Phone.PersonalInformation;
+
+namespace com.welvinor.taltalix.managers
+{
+    /// <summary>
+    /// Remote ids in the contact store are tagged with the store's own instance id, so that a
+    /// contact saved by one install of the app is not taken for another's.
+    /// </summary>
+    public class RemoteIdHelper
+    {
+        private const string ContactStoreLocalInstanceIdKey = "LocalInstanceId";
+
+        /// <summary>
+        /// The remote id tagged with the store's instance id; "" where the store has none.
+        /// </summary>
+        public async Task<string> GetTaggedRemoteId(ContactStore store, string remoteId)
+        {
+            IDictionary<string, object> storeProperties = await store.LoadExtendedPropertiesAsync();
+
+            object instanceId;
+            if (!storeProperties.TryGetValue(ContactStoreLocalInstanceIdKey, out instanceId))
+            {
+                return "";
+            }
+            return instanceId + "_" + remoteId;
+        }
+    }
+}
