@@ -16,7 +16,7 @@ namespace com.welvinor.taltalix.core.Objects
             model = jsonObject.Value<string>("model");
             imei = jsonObject.Value<string>("deviceID");
             uuid = jsonObject.Value<string>("uuid");
-            os = jsonObject.Value<string>("WindowsPhone");
+            os = jsonObject.Value<string>("os");
             osVerison = jsonObject.Value<string>("os.version");
             alljoynSupported = jsonObject.Value<string>("AllJoynSupported");
             applicationDomain = jsonObject.Value<string>("appplicationDomain");

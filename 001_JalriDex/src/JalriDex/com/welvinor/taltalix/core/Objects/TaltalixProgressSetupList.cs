@@ -104,7 +104,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
         public Array getSkippedDataList()
         {
-            var skippedArray = (byte[])jsonObject.GetValue("progress.setup.key.skipped.list");
+            var skippedArray = System.Linq.Enumerable.ToArray((JArray)jsonObject.GetValue("progress.setup.key.skipped.list"));
             return skippedArray;
         }
 
