@@ -1,0 +1,445 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using BraneRia.Resources;
+using com.welvinor.taltalix.core;
+using com.welvinor.taltalix.core.Objects;
+using com.welvinor.taltalix.managers;
+using JalriDex.com.welvinor.taltalix.core;
+using JalriDex.com.welvinor.taltalix.core.Objects;
+using Newtonsoft.Json.Linq;
+using SkiaSharp;
+using Xunit;
+
+namespace JalriDex.Tests
+{
+    /// <summary>
+    /// One test a job, through the engine as the app joins it: TaltalixReplicationClient, its listeners, the managers.
+    /// </summary>
+    public class JobTests
+    {
+        private static readonly IPAddress MulticastGroup = IPAddress.Parse("224.0.1.1");
+
+        [Fact]
+        public void Job1_Discovery_AddsAPeersBroadcastOnceAndPassesOverItsOwn()
+        {
+            string myUuid = Phone.Client.getMyDevice().uuid;
+            using (UdpClient udp = new UdpClient())
+            {
+                udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                udp.Client.Bind(new IPEndPoint(IPAddress.Any, 2049));
+                udp.JoinMulticastGroup(MulticastGroup, IPAddress.Loopback);
+                udp.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+                udp.Client.ReceiveTimeout = 15000;
+
+                JObject broadcast = (JObject)Peer.Device.DeepClone();
+                broadcast["timestamp"] = "55";
+                byte[] datagram = Encoding.UTF8.GetBytes(broadcast.ToString() + "\r\n");
+                IPEndPoint group = new IPEndPoint(MulticastGroup, 2049);
+                udp.Send(datagram, datagram.Length, group);
+                Phone.Calls.WaitFor("deviceDiscoveryUpdate 77 eDeviceDiscoveryChangeTypeAdvertisedAdded");
+                udp.Send(datagram, datagram.Length, group);
+                Phone.Calls.WaitFor("deviceDiscoveryUpdate 77 eDeviceDiscoveryChangeTypeUpdate");
+
+                // The phone hears its own broadcast too.
+                IPEndPoint from = null;
+                while (JObject.Parse(Encoding.UTF8.GetString(udp.Receive(ref from))).Value<string>("uuid") != myUuid)
+                {
+                }
+                Thread.Sleep(500);
+            }
+
+            TaltalixPeerDevice peer = Assert.Single(Phone.Client.GetAvailableDevices());
+            Assert.Equal("77", peer.uuid);
+            Assert.Equal("WindowsPhone", peer.os);
+            Assert.Equal("127.0.0.5", peer.ipAddress);
+            Assert.False(Phone.Calls.Any(call => call.StartsWith("deviceDiscoveryUpdate " + myUuid)));
+        }
+
+        [Fact]
+        public void Job2_PicturePairing_BothWays()
+        {
+            TaltalixPicturePairManager pairing = TaltalixPicturePairManager.Instance;
+
+            // This phone sends: it opens the connection to the device it found.
+            TcpListener otherPhone = new TcpListener(IPAddress.Parse("127.0.0.5"), 6000);
+            otherPhone.Start();
+            try
+            {
+                pairing.targetPeerDevice = new TaltalixPeerDevice(Peer.Device.ToString());
+                pairing.expectedPictureIndex = 1;
+                Phone.Client.StartPicturePairing();
+                using (Peer peer = new Peer(otherPhone.AcceptTcpClient()))
+                {
+                    JObject start = peer.Receive();
+                    Assert.Equal("startPicturePairing", (string)start["methodName"]);
+                    Assert.Equal(1, (int)start["methodArguments"][0]["methodArgumentValue"]);
+                    Assert.Equal(Phone.Client.getMyDevice().uuid, (string)start["fromDevice"]["uuid"]);
+
+                    Peer.AssertVoid(peer.Call("completePicturePairing", Peer.Argument("INTEGER", 0)), "completePicturePairing");
+                    Phone.Calls.WaitFor("ReceivedCompletePicturePairing");
+                    Assert.Equal(0, pairing.actualPictureIndex);
+                }
+            }
+            finally
+            {
+                otherPhone.Stop();
+            }
+
+            // This phone receives: the other phone connects and shows picture 2.
+            using (Peer peer = Peer.Connect())
+            {
+                Peer.AssertVoid(peer.Call("startPicturePairing", Peer.Argument("INTEGER", 2)), "startPicturePairing");
+                Phone.Calls.WaitFor("ShowPicturePairing");
+                Assert.Equal(2, pairing.expectedPictureIndex);
+                Assert.Equal("127.0.0.5", pairing.targetPeerDevice.ipAddress);
+
+                pairing.actualPictureIndex = 2;
+                Phone.Client.CompletePicturePairing();
+                JObject complete = peer.Receive();
+                Assert.Equal("completePicturePairing", (string)complete["methodName"]);
+                Assert.Equal(2, (int)complete["methodArguments"][0]["methodArgumentValue"]);
+            }
+        }
+
+        private static JObject ClassDefinition(string label, int type, bool supported)
+        {
+            return new JObject
+            {
+                ["class.data.label"] = label,
+                ["class.data.type"] = "" + type,
+                ["class.data.version"] = "1",
+                ["class.data.supported"] = "" + supported,
+            };
+        }
+
+        private static JObject PeerDefinitions()
+        {
+            return new JObject
+            {
+                ["class.definition.key.local.light"] = new JArray(ClassDefinition("Contacts", 3, true), ClassDefinition("Messages", 8, true), ClassDefinition("Calendar", 6, false)),
+                ["class.definition.key.local.heavy"] = new JArray(ClassDefinition("Photos", 13, true)),
+                ["class.definition.key.device.information"] = new JObject { ["device"] = "Nokia_Lumia 920", ["os"] = "WindowsPhone" },
+            };
+        }
+
+        private static string Supported(JToken definitions, string label)
+        {
+            return definitions.Single(definition => (string)definition["class.data.label"] == label).Value<string>("class.data.supported");
+        }
+
+        [Fact]
+        public void Job3_ClassDefinitions_AsReceiverAndAsSender()
+        {
+            TaltalixClassDefinitions definitions = TaltalixClassDefinitions.Instance;
+            using (Peer peer = Peer.Connect())
+            {
+                JObject reply = peer.Call("exchangeClassDefinitions", Peer.Argument("JSON_OBJECT", PeerDefinitions()));
+                Phone.Calls.WaitFor("didReceiveClassDefinitions");
+
+                Assert.Equal("exchangeClassDefinitions", (string)reply["methodName"]);
+                JToken answer = reply["methodReturn"][0]["methodReturnValue"];
+                Assert.Equal("True", Supported(answer["class.definition.key.local.light"], "Contacts"));
+                Assert.Equal("False", Supported(answer["class.definition.key.local.light"], "Messages"));
+                Assert.Equal("False", Supported(answer["class.definition.key.local.light"], "Calendar"));
+                Assert.Equal("False", Supported(answer["class.definition.key.local.heavy"], "Photos"));
+                Assert.Equal("WindowsPhone", (string)answer["class.definition.key.device.information"]["os"]);
+                Assert.Equal(Phone.Client.getMyDevice().imei, (string)answer["class.definition.key.device.information"]["imei"]);
+
+                Assert.Equal(1, definitions.supportDataClassesLightCount());
+                Assert.Equal(2, definitions.unsupportDataClassesLightCount());
+                Assert.Equal(0, definitions.supportDataClassesHeavyCount());
+                Assert.Equal(1, definitions.unsupportDataClassesHeavyCount());
+                TaltalixClassDefinitionObject contacts = definitions.supportedLightDataClassDefinitionForIndex(0);
+                Assert.Equal(("Contacts", 3, true), (contacts.Title, contacts.DataType, contacts.Supported));
+                Assert.Equal("Calendar", definitions.unsupportedLightDataClassDefinitionForIndex(1).Title);
+                Assert.False(definitions.unsupportedHeavyDataClassDefinitionForIndex(0).Supported);
+
+                Phone.Client.SendClassDefinitions();
+                JObject sent = peer.Receive();
+                Assert.Equal("exchangeClassDefinitions", (string)sent["methodName"]);
+                JToken local = sent["methodArguments"][0]["methodArgumentValue"];
+                Assert.Equal(6, local["class.definition.key.local.light"].Count());
+                Assert.Equal(4, local["class.definition.key.local.heavy"].Count());
+                Assert.Equal("True", Supported(local["class.definition.key.local.light"], "Contacts"));
+                Assert.Equal("False", Supported(local["class.definition.key.local.heavy"], "Photos"));
+
+                peer.Return("exchangeClassDefinitions", "STRING", PeerDefinitions());
+                Phone.Calls.WaitFor("didReceiveClassDefinitions");
+                Assert.Equal(TaltalixClassDefinitions.EClassDefintionConfiguration.eClassDefinitionConfigurationAsSender, definitions.Configuration);
+                Assert.Equal(1, definitions.supportDataClassesLightCount());
+                Assert.Equal("Contacts", definitions.supportedLightDataClassDefinitionForIndex(0).Title);
+            }
+        }
+
+        [Fact]
+        public void Job4_TransferManifest_SentReceivedAndAcknowledged()
+        {
+            TaltalixProgressSetupList manifest = new TaltalixProgressSetupList();
+            manifest.AddTransferringItem("Contacts", 3, 2);
+            manifest.AddSkippedItem("Messages", 8, 0);
+            manifest.AddSkippedItem("Reminders", 5, 0);
+            manifest.AddTotalCount(2);
+            manifest.SetTransferType(TaltalixProgressSetupList.TRANSFER_TYPE_DATA_CLASSES_LIGHT);
+
+            using (Peer peer = Peer.Connect())
+            {
+                Phone.Client.SendTransferManifest(manifest);
+                JObject sent = peer.Receive();
+                Assert.Equal("transferManifest", (string)sent["methodName"]);
+
+                // The other phone sends the same manifest back.
+                JObject reply = peer.Call("transferManifest", Peer.Argument("JSON_OBJECT", sent["methodArguments"][0]["methodArgumentValue"]));
+                Peer.AssertVoid(reply, "transferManifest");
+                Phone.Calls.WaitFor("didReceivePrepareToStartTransfer");
+                TaltalixProgressSetupList received = Phone.Calls.Setup;
+                Assert.Equal(2, received.getTotalCount());
+                Assert.Equal(TaltalixProgressSetupList.TRANSFER_TYPE_DATA_CLASSES_LIGHT, received.getTransferType());
+                TaltalixProgressSetupItem contacts = Assert.Single(received.getDataList());
+                Assert.Equal(("Contacts", 3, 2), (contacts.GetDataName(), contacts.GetDataType(), contacts.GetDataCount()));
+                Assert.Equal(2, received.getSkippedDataList().Length);
+
+                peer.Return("transferManifest", "VOID", "VOID");
+                Phone.Calls.WaitFor("didReceiveTransferManifestSent");
+            }
+        }
+
+        private static JObject SentContact(Peer peer)
+        {
+            JObject sent = peer.Receive();
+            Assert.Equal("sendObject", (string)sent["methodName"]);
+            JObject contact = (JObject)sent["methodArguments"][0]["methodArgumentValue"];
+            Assert.Equal(3, (int)contact["data.type"]);
+            return contact;
+        }
+
+        private static void Acknowledge(Peer peer)
+        {
+            peer.Return("sendObject", "JSON_OBJECT", new JObject { ["data.type"] = 3 });
+        }
+
+        [Fact]
+        public void Job5_SendingContacts_OneAPerAcknowledgementThenCompleteOrCancelled()
+        {
+            File.WriteAllBytes(Path.Combine(Phone.Home, "ann.jpg"), Phone.Jpeg());
+            File.WriteAllText(Path.Combine(Phone.Home, "contacts.json"), @"[
+              { ""CompleteName"": { ""FirstName"": ""Ann"", ""LastName"": ""Lee"" },
+                ""PhoneNumbers"": [ { ""PhoneNumber"": ""555 0100"", ""Kind"": ""Mobile"" }, { ""PhoneNumber"": ""555 0101"", ""Kind"": ""WorkFax"" } ],
+                ""EmailAddresses"": [ { ""EmailAddress"": ""ann@example.org"", ""Kind"": ""Work"" } ],
+                ""Companies"": [ { ""CompanyName"": ""Acme"", ""JobTitle"": ""Chemist"" } ],
+                ""Addresses"": [ { ""Kind"": ""Home"", ""PhysicalAddress"": { ""AddressLine1"": ""1 Elm Road"", ""City"": ""Leeds"", ""PostalCode"": ""LS1"" } } ],
+                ""Birthdays"": [ ""1990-03-07"" ],
+                ""Picture"": ""ann.jpg"" },
+              { ""CompleteName"": { ""FirstName"": ""Bob"" } }
+            ]");
+
+            TaltalixContactManager manager = Phone.ContactManager();
+            try
+            {
+                manager.InitDataAsync();
+                Phone.Calls.WaitFor("dataCountReadComplete 2 3 Contacts");
+                using (Peer peer = Peer.Connect())
+                {
+                    manager.StartTransfer();
+                    JObject ann = SentContact(peer);
+                    Assert.Equal(("Ann", "Lee"), ((string)ann["firstname"], (string)ann["lastname"]));
+                    Assert.Equal(new[] { "Mobile:555 0100", "WorkFax:555 0101" }, ann["phone"].Select(phone => phone["label"] + ":" + phone["value"]));
+                    Assert.Equal("Work:ann@example.org", ann["email"][0]["label"] + ":" + ann["email"][0]["value"]);
+                    Assert.Equal("Acme", (string)ann["company"][0]["value"]["organisation.company"]);
+                    Assert.Equal("Chemist", (string)ann["company"][0]["value"]["organisation.title"]);
+                    Assert.Equal("Home", (string)ann["address"][0]["label"]);
+                    Assert.Equal("1 Elm Road|Leeds|LS1", string.Join("|", ann["address"][0]["value"]["street"], ann["address"][0]["value"]["city"], ann["address"][0]["value"]["postcode"]));
+                    Assert.Equal("Birthday:1990-03-07", ann["event"][0]["label"] + ":" + ann["event"][0]["value"]);
+                    using (SKBitmap avatar = SKBitmap.Decode(Convert.FromBase64String((string)ann["icon.avatar"])))
+                    {
+                        Assert.Equal((8, 6), (avatar.Width, avatar.Height));
+                    }
+
+                    Acknowledge(peer);
+                    JObject bob = SentContact(peer);
+                    Assert.Equal(("Bob", ""), ((string)bob["firstname"], (string)bob["lastname"]));
+                    Assert.Empty(bob["phone"]);
+                    Assert.Null(bob["icon.avatar"]);
+
+                    Acknowledge(peer);
+                    Phone.Calls.WaitFor("dataTransferComplete 2 3 Contacts");
+                }
+            }
+            finally
+            {
+                Phone.Client.removeTransferListener(manager);
+            }
+
+            TaltalixContactManager cancelled = Phone.ContactManager();
+            try
+            {
+                cancelled.InitDataAsync();
+                Phone.Calls.WaitFor("dataCountReadComplete 2 3 Contacts");
+                using (Peer peer = Peer.Connect())
+                {
+                    cancelled.StartTransfer();
+                    SentContact(peer);
+                    cancelled.CancelTransfer();
+                    Acknowledge(peer);
+                    Phone.Calls.WaitFor("dataManagerWasCancelled Contacts");
+                }
+            }
+            finally
+            {
+                Phone.Client.removeTransferListener(cancelled);
+            }
+        }
+
+        private static JObject Labelled(string label, JToken value)
+        {
+            return new JObject { ["type"] = "type.not.supplied", ["label"] = label, ["value"] = value };
+        }
+
+        private static JObject Address(string street)
+        {
+            return Labelled("Home", new JObject { ["street"] = street, ["postcode"] = "P1", ["region"] = "R", ["country"] = "C" });
+        }
+
+        [Fact]
+        public void Job6_ReceivingContacts_SavedInTheContactStore()
+        {
+            byte[] picture = Phone.Jpeg();
+            JObject contact = new JObject
+            {
+                ["data.type"] = 3,
+                ["rawaccount.sync3"] = "u-1",
+                ["rawaccount.sourceid"] = "s-1",
+                ["firstname"] = "Dana",
+                ["lastname"] = "Reyes",
+                ["phone"] = new JArray(Labelled("Mobile", "111"), Labelled("Mobile", "222"), Labelled("Home", "333"), Labelled("Work", "444")),
+                ["email"] = new JArray(Labelled("Personal", "a@x.org"), Labelled("Work", "b@x.org"), Labelled("Other", "c@x.org"), Labelled("Other", "d@x.org")),
+                ["event"] = new JArray(Labelled("Birthday", "1984-02-29")),
+                ["address"] = new JArray(Address("1 A St"), Address("2 B St"), Address("3 C St"), Address("4 D St")),
+                ["company"] = new JArray(Labelled("organisation.company", new JObject { ["organisation.company"] = "Initech", ["organisation.title"] = "Analyst", ["organisation.office.location"] = "Austin" })),
+                ["note"] = new JArray(Labelled("", "Likes tea")),
+                ["icon.avatar"] = Convert.ToBase64String(picture),
+            };
+
+            using (Peer peer = Peer.Connect())
+            {
+                JObject reply = peer.Call("sendObject", Peer.Argument("STRING", contact));
+                Assert.Equal(3, (int)reply["methodReturn"][0]["methodReturnValue"]["data.type"]);
+                Phone.Calls.WaitFor("dataCountUpdated 1 3");
+            }
+
+            string text = null;
+            for (int tries = 0; tries < 50 && (text == null || !text.Contains("DisplayPicture\": \"")); tries++)
+            {
+                Thread.Sleep(100);
+                text = Directory.GetFiles(Path.Combine(Phone.Home, "ContactStore"))
+                    .Select(File.ReadAllText).SingleOrDefault(stored => stored.Contains("\"GivenName\": \"Dana\""));
+            }
+            Assert.NotNull(text);
+            Assert.Contains("\"Birthdate\": \"1984-02-29T00:00:00", text);
+            JObject saved = JObject.Parse(text);
+            Assert.Equal("Reyes", (string)saved["FamilyName"]);
+            JObject properties = (JObject)saved["Properties"];
+            string Property(string key) => (string)properties[key];
+            Assert.Equal(("111", "222", "333", "444"), (Property("MobileTelephone"), Property("AlternateMobileTelephone"), Property("Telephone"), Property("WorkTelephone")));
+            Assert.Equal(("a@x.org", "b@x.org", "c@x.org"), (Property("Email"), Property("WorkEmail"), Property("OtherEmail")));
+            Assert.Equal(("1 A St", "2 B St", "3 C St"), ((string)properties["Address"]["StreetAddress"], (string)properties["WorkAddress"]["StreetAddress"], (string)properties["OtherAddress"]["StreetAddress"]));
+            Assert.Equal(("P1", "R", "C"), ((string)properties["Address"]["PostalCode"], (string)properties["Address"]["Region"], (string)properties["Address"]["Country"]));
+            Assert.DoesNotContain("d@x.org", properties.ToString());
+            Assert.DoesNotContain("4 D St", properties.ToString());
+            Assert.Equal(("Initech", "Analyst", "Austin"), (Property("CompanyName"), Property("JobTitle"), Property("OfficeLocation")));
+            Assert.Equal("Likes tea", Property("Notes"));
+            Assert.Equal(picture, saved["DisplayPicture"].ToObject<byte[]>());
+        }
+
+        private static string DoesFileExist(Peer peer, string path, long length)
+        {
+            JObject reply = peer.Call("DoesFileExist", Peer.Argument("STRING", path), Peer.Argument("LONG", length));
+            Assert.Equal("BOOLEAN", (string)reply["methodReturn"][0]["methodReturnType"]);
+            return (string)reply["methodReturn"][0]["methodReturnValue"];
+        }
+
+        [Fact]
+        public void Job7_PeerRequests_AnsweredAndSent()
+        {
+            using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFileStream file = storage.CreateFile("jalridex-test.bin"))
+            {
+                file.Write(new byte[5], 0, 5);
+            }
+
+            using (Peer peer = Peer.Connect())
+            {
+                Peer.AssertVoid(peer.Call("ShowScreen", Peer.Argument("INTEGER", 2)), "ShowScreen");
+                Phone.Calls.WaitFor("didReceiveShowScreen 2");
+                Peer.AssertVoid(peer.Call("cancelTransfer"), "cancelTransfer");
+                Phone.Calls.WaitFor("didReceiveCancelTransfer");
+                Peer.AssertVoid(peer.Call("endTransfer"), "endTransfer");
+                Phone.Calls.WaitFor("didReceiveTransferComplete");
+
+                Assert.Equal("TRUE", DoesFileExist(peer, "jalridex-test.bin", 5));
+                Assert.Equal("FALSE", DoesFileExist(peer, "jalridex-test.bin", 6));
+                Assert.Equal("FALSE", DoesFileExist(peer, "jalridex-missing.bin", 5));
+                Peer.AssertVoid(peer.Call("FileReceived", Peer.Argument("STRING", "a.jpg"), Peer.Argument("LONG", 5)), "FileReceived");
+
+                peer.SendRaw("\n\r\0");
+                Thread.Sleep(300);
+                peer.SendRaw("{\"methodName\": \n\r\0");
+                Thread.Sleep(300);
+                Peer.AssertVoid(peer.Call("keepAlive"), "keepAlive");
+
+                Phone.Client.CancelTransfer();
+                Assert.Equal("cancelTransfer", (string)peer.Receive()["methodName"]);
+                Phone.Client.SendShowScreen(JalriDexConstants.EScreenNames.eScreenRecommendedApps);
+                JObject showScreen = peer.Receive();
+                Assert.Equal("ShowScreen", (string)showScreen["methodName"]);
+                Assert.Equal(2, (int)showScreen["methodArguments"][0]["methodArgumentValue"]);
+                Phone.Client.SendTransferComplete();
+                Assert.Equal("endTransfer", (string)peer.Receive()["methodName"]);
+            }
+        }
+
+        [Fact]
+        public void Job8_WiFi_FollowsThePhonesNetwork()
+        {
+            string network = Environment.GetEnvironmentVariable("PHONE_WIFI");
+            TextWriter console = Console.Out;
+            try
+            {
+                Environment.SetEnvironmentVariable("PHONE_WIFI", "HomeNet");
+                Assert.True(TaltalixNetworkManager.isConnected);
+                Assert.Equal("HomeNet", TaltalixNetworkManager.WiFiNetworkName());
+
+                Environment.SetEnvironmentVariable("PHONE_WIFI", "");
+                Assert.False(TaltalixNetworkManager.isConnected);
+                Assert.Null(TaltalixNetworkManager.WiFiNetworkName());
+
+                StringWriter shown = new StringWriter();
+                Console.SetOut(shown);
+                Assert.Equal(1, BraneRia.Program.Main(new[] { "send" }));
+                Assert.StartsWith(AppResources.NoWiFiDialogTitle + Environment.NewLine + AppResources.NoWiFiDialogMessage, shown.ToString());
+            }
+            finally
+            {
+                Console.SetOut(console);
+                Environment.SetEnvironmentVariable("PHONE_WIFI", network);
+            }
+        }
+
+        [Fact]
+        public void Job9_Resources_ComeFromTheEmbeddedResource()
+        {
+            Assert.Equal("No Wi-Fi", AppResources.NoWiFiDialogTitle);
+            Assert.Equal("LeftToRight", AppResources.ResourceFlowDirection);
+            foreach (PropertyInfo text in typeof(AppResources).GetProperties(BindingFlags.Public | BindingFlags.Static).Where(property => property.PropertyType == typeof(string)))
+            {
+                Assert.False(string.IsNullOrEmpty((string)text.GetValue(null)), text.Name);
+            }
+        }
+    }
+}
