@@ -34,12 +34,7 @@ namespace WindowsPhone
         /// <summary>The folder that holds the phone's data.</summary>
         internal static string Home
         {
-            get
-            {
-                string home = Path.GetFullPath(Get("PHONE_HOME", "phone"));
-                Directory.CreateDirectory(home);
-                return home;
-            }
+            get { return Path.GetFullPath(Get("PHONE_HOME", "phone")); }
         }
     }
 }
