@@ -138,23 +138,11 @@ namespace BraneRia
             if (!sending)
             {
                 Console.WriteLine(AppResources.ReceiverLightClassesScreenHeaderSupported);
-                for (int index = 0; index < definitions.supportDataClassesLightCount(); index++)
-                {
-                    Console.WriteLine("  " + definitions.supportedLightDataClassDefinitionForIndex(index).Title);
-                }
-                for (int index = 0; index < definitions.supportDataClassesHeavyCount(); index++)
-                {
-                    Console.WriteLine("  " + definitions.supportedHeavyDataClassDefinitionForIndex(index).Title);
-                }
+                PrintTitles(definitions.supportDataClassesLightCount(), definitions.supportedLightDataClassDefinitionForIndex);
+                PrintTitles(definitions.supportDataClassesHeavyCount(), definitions.supportedHeavyDataClassDefinitionForIndex);
                 Console.WriteLine(AppResources.ReceiverLightClassesScreenHeaderUnsupported);
-                for (int index = 0; index < definitions.unsupportDataClassesLightCount(); index++)
-                {
-                    Console.WriteLine("  " + definitions.unsupportedLightDataClassDefinitionForIndex(index).Title);
-                }
-                for (int index = 0; index < definitions.unsupportDataClassesHeavyCount(); index++)
-                {
-                    Console.WriteLine("  " + definitions.unsupportedHeavyDataClassDefinitionForIndex(index).Title);
-                }
+                PrintTitles(definitions.unsupportDataClassesLightCount(), definitions.unsupportedLightDataClassDefinitionForIndex);
+                PrintTitles(definitions.unsupportDataClassesHeavyCount(), definitions.unsupportedHeavyDataClassDefinitionForIndex);
                 return;
             }
 
@@ -176,6 +164,14 @@ namespace BraneRia
             manifest.SetTransferType(TaltalixProgressSetupList.TRANSFER_TYPE_DATA_CLASSES_LIGHT);
             Console.WriteLine(AppResources.SenderLightClassesScreenTitle + " " + total);
             client.SendTransferManifest(manifest);
+        }
+
+        private static void PrintTitles(int count, Func<int, TaltalixClassDefinitionObject> definitionForIndex)
+        {
+            for (int index = 0; index < count; index++)
+            {
+                Console.WriteLine("  " + definitionForIndex(index).Title);
+            }
         }
 
         public void didReceivePrepareToStartTransfer(TaltalixProgressSetupList transferSetup)
