@@ -126,10 +126,7 @@ namespace BraneRia
                 return;
             }
             Console.WriteLine(AppResources.PicturePairingConfirmationScreenHeaderText2);
-
-            // The engine answers completePicturePairing once this returns. The app's next page sent the
-            // class definitions after it had loaded; sent at once, both messages can arrive in one read.
-            Task.Delay(500).ContinueWith(delegate(Task delay) { client.SendClassDefinitions(); });
+            client.SendClassDefinitions();
         }
 
         public void didReceiveClassDefinitions()

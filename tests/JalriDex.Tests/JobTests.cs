@@ -375,7 +375,10 @@ namespace JalriDex.Tests
 
             using (Peer peer = Peer.Connect())
             {
-                Peer.AssertVoid(peer.Call("ShowScreen", Peer.Argument("INTEGER", 2)), "ShowScreen");
+                // Two requests in one read: each is answered.
+                peer.SendRaw(Peer.Request("keepAlive") + Peer.Request("ShowScreen", Peer.Argument("INTEGER", 2)));
+                Peer.AssertVoid(peer.Receive(), "keepAlive");
+                Peer.AssertVoid(peer.Receive(), "ShowScreen");
                 Phone.Calls.WaitFor("didReceiveShowScreen 2");
                 Peer.AssertVoid(peer.Call("cancelTransfer"), "cancelTransfer");
                 Phone.Calls.WaitFor("didReceiveCancelTransfer");

@@ -194,11 +194,17 @@ namespace JalriDex.Tests
             stream.Write(bytes, 0, bytes.Length);
         }
 
+        /// <summary>A call of a method of the phone, as sent.</summary>
+        internal static string Request(string methodName, params JObject[] arguments)
+        {
+            JObject call = new JObject { ["methodName"] = methodName, ["methodArguments"] = new JArray(arguments), ["fromDevice"] = Device };
+            return call.ToString(Formatting.None) + Terminator;
+        }
+
         /// <summary>Calls a method of the phone and returns its answer.</summary>
         internal JObject Call(string methodName, params JObject[] arguments)
         {
-            JObject call = new JObject { ["methodName"] = methodName, ["methodArguments"] = new JArray(arguments), ["fromDevice"] = Device };
-            SendRaw(call.ToString(Formatting.None) + Terminator);
+            SendRaw(Request(methodName, arguments));
             return Receive();
         }
 

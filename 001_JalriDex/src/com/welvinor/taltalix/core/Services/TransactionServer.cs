@@ -102,7 +102,10 @@ namespace com.welvinor.taltalix.core.Services
                     // Process Data Received
 
                     Debug.WriteLine(TAG + "Received data: " + sb);
-                    discoveryService.handleDataReceived(sb.ToString().Trim());
+                    foreach (string message in sb.ToString().Split('\0'))
+                    {
+                        discoveryService.handleDataReceived(message.Trim());
+                    }
                     dataReader.DetachStream();
 
 
