@@ -229,7 +229,7 @@ namespace JalriDex.Tests
         {
             File.WriteAllBytes(Path.Combine(Phone.Home, "ann.jpg"), Phone.Jpeg());
             File.WriteAllText(Path.Combine(Phone.Home, "contacts.json"), @"[
-              { ""CompleteName"": { ""FirstName"": ""Ann"", ""LastName"": ""Lee"" },
+              { ""CompleteName"": { ""FirstName"": ""Ann"", ""LastName"": ""Lee"", ""Nickname"": ""Zee"" },
                 ""PhoneNumbers"": [ { ""PhoneNumber"": ""555 0100"", ""Kind"": ""Mobile"" }, { ""PhoneNumber"": ""555 0101"", ""Kind"": ""WorkFax"" } ],
                 ""EmailAddresses"": [ { ""EmailAddress"": ""ann@example.org"", ""Kind"": ""Work"" } ],
                 ""Companies"": [ { ""CompanyName"": ""Acme"", ""JobTitle"": ""Chemist"" } ],
@@ -248,7 +248,7 @@ namespace JalriDex.Tests
                 {
                     manager.StartTransfer();
                     JObject ann = SentContact(peer);
-                    Assert.Equal(("Ann", "Lee"), ((string)ann["firstname"], (string)ann["lastname"]));
+                    Assert.Equal(("Ann", "Lee", "Zee"), ((string)ann["firstname"], (string)ann["lastname"], (string)ann["nickname"][0]["value"]));
                     Assert.Equal(new[] { "Mobile:555 0100", "WorkFax:555 0101" }, ann["phone"].Select(phone => phone["label"] + ":" + phone["value"]));
                     Assert.Equal("Work:ann@example.org", ann["email"][0]["label"] + ":" + ann["email"][0]["value"]);
                     Assert.Equal("Acme", (string)ann["company"][0]["value"]["organisation.company"]);

@@ -102,7 +102,16 @@ namespace com.welvinor.taltalix.managers
 						jsonData[TaltalixContactObject.CONTACT_KEY_LASTNAME] 		= (contact.CompleteName.LastName		!= null) ? contact.CompleteName.LastName : "";
 						jsonData[TaltalixContactObject.CONTACT_KEY_SUFFIX] 			= (contact.CompleteName.Suffix			!= null) ? contact.CompleteName.Suffix : "";
 						jsonData[TaltalixContactObject.CONTACT_KEY_PREFIX] 			= (contact.CompleteName.Title			!= null) ? contact.CompleteName.Title : "";
-						jsonData[TaltalixContactObject.CONTACT_KEY_NICKNAME] 		= (contact.CompleteName.Nickname 		!= null) ? contact.CompleteName.Nickname : "";
+						JArray jsonNickname = new JArray();
+						if (contact.CompleteName.Nickname != null)
+						{
+							JObject jsonNicknameObject = new JObject();
+							jsonNicknameObject[TaltalixReplicationObject.REPLICATION_KEY_TYPE] 		= TaltalixReplicationObject.REPLICATION_TYPE_NOT_SUPPLIED;
+							jsonNicknameObject[TaltalixReplicationObject.REPLICATION_KEY_VALUE] 		= contact.CompleteName.Nickname;
+							jsonNicknameObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 		= "";
+							jsonNickname.Add(jsonNicknameObject);
+						}
+						jsonData[TaltalixContactObject.CONTACT_KEY_NICKNAME] 		= jsonNickname;
 					}
 					else
 					{
@@ -111,7 +120,7 @@ namespace com.welvinor.taltalix.managers
 						jsonData[TaltalixContactObject.CONTACT_KEY_LASTNAME] 		= "";
 						jsonData[TaltalixContactObject.CONTACT_KEY_SUFFIX] 			= "";
 						jsonData[TaltalixContactObject.CONTACT_KEY_PREFIX] 			= "";
-						jsonData[TaltalixContactObject.CONTACT_KEY_NICKNAME] 		= "";
+						jsonData[TaltalixContactObject.CONTACT_KEY_NICKNAME] 		= new JArray();
 					}
 
 					JArray jsonPhone = new JArray();
