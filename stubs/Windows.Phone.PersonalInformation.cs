@@ -61,8 +61,6 @@ namespace Windows.Phone.PersonalInformation
 
     public class ContactStore
     {
-        private readonly IDictionary<string, object> extendedProperties = new Dictionary<string, object>();
-
         private ContactStore(string folder)
         {
             Folder = folder;
@@ -80,7 +78,7 @@ namespace Windows.Phone.PersonalInformation
         /// <summary>The store's own properties; the app has saved none.</summary>
         public Task<IDictionary<string, object>> LoadExtendedPropertiesAsync()
         {
-            return Task.FromResult<IDictionary<string, object>>(new Dictionary<string, object>(extendedProperties));
+            return Task.FromResult<IDictionary<string, object>>(new Dictionary<string, object>());
         }
 
         /// <summary>The saved contact with that RemoteId, or null.</summary>
