@@ -206,7 +206,7 @@ namespace Windows.Networking.Sockets
         public StreamSocket Socket { get; private set; }
     }
 
-    public sealed class StreamSocketListener
+    public sealed class StreamSocketListener : IDisposable
     {
         private TcpListener listener;
 
@@ -222,14 +222,34 @@ namespace Windows.Networking.Sockets
 
         private async Task Accept()
         {
-            while (true)
+            try
             {
-                NetSocket accepted = await listener.AcceptSocketAsync();
-                TypedEventHandler<StreamSocketListener, StreamSocketListenerConnectionReceivedEventArgs> handler = ConnectionReceived;
-                if (handler != null)
+                while (true)
                 {
-                    handler(this, new StreamSocketListenerConnectionReceivedEventArgs(new StreamSocket(accepted)));
+                    NetSocket accepted = await listener.AcceptSocketAsync();
+                    TypedEventHandler<StreamSocketListener, StreamSocketListenerConnectionReceivedEventArgs> handler = ConnectionReceived;
+                    if (handler != null)
+                    {
+                        handler(this, new StreamSocketListenerConnectionReceivedEventArgs(new StreamSocket(accepted)));
+                    }
                 }
+            }
+            catch (ObjectDisposedException)
+            {
+                // Disposed: no more connections.
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                // Stopped while waiting: no more connections.
+            }
+        }
+
+        /// <summary>Stops listening; the port is free again.</summary>
+        public void Dispose()
+        {
+            if (listener != null)
+            {
+                listener.Stop();
             }
         }
     }

@@ -25,6 +25,7 @@ namespace JalriDex.Tests
     public class JobTests
     {
         private static readonly IPAddress MulticastGroup = IPAddress.Parse("224.0.1.1");
+        private const string ConnectionLost = "deviceDiscoveryUpdate null eDeviceDiscoveryChangeTypeGroupLeft";
 
         [Fact]
         public void Job1_Discovery_AddsAPeersBroadcastOnceAndPassesOverItsOwn()
@@ -42,14 +43,28 @@ namespace JalriDex.Tests
                 broadcast["timestamp"] = "55";
                 byte[] datagram = Encoding.UTF8.GetBytes(broadcast.ToString() + "\r\n");
                 IPEndPoint group = new IPEndPoint(MulticastGroup, 2049);
-                udp.Send(datagram, datagram.Length, group);
-                Phone.Calls.WaitFor("deviceDiscoveryUpdate 77 eDeviceDiscoveryChangeTypeAdvertisedAdded");
+
+                // A datagram that is not JSON is passed over on the UI thread, before the peer's.
+                TextWriter errors = Console.Error;
+                StringWriter shown = new StringWriter();
+                Console.SetError(shown);
+                try
+                {
+                    udp.Send(new byte[] { 0x3c, 0x3e }, 2, group);
+                    udp.Send(datagram, datagram.Length, group);
+                    Phone.Calls.WaitFor("deviceDiscoveryUpdate 77 eDeviceDiscoveryChangeTypeAdvertisedAdded");
+                }
+                finally
+                {
+                    Console.SetError(errors);
+                }
+                Assert.DoesNotContain("Unhandled exception", shown.ToString());
                 udp.Send(datagram, datagram.Length, group);
                 Phone.Calls.WaitFor("deviceDiscoveryUpdate 77 eDeviceDiscoveryChangeTypeUpdate");
 
                 // The phone hears its own broadcast too.
                 IPEndPoint from = null;
-                while (JObject.Parse(Encoding.UTF8.GetString(udp.Receive(ref from))).Value<string>("uuid") != myUuid)
+                while (!Encoding.UTF8.GetString(udp.Receive(ref from)).Contains("\"uuid\": \"" + myUuid + "\""))
                 {
                 }
                 Thread.Sleep(500);
@@ -405,6 +420,26 @@ namespace JalriDex.Tests
                 Phone.Client.SendTransferComplete();
                 Assert.Equal("endTransfer", (string)peer.Receive()["methodName"]);
             }
+
+            // The other phone closes the connection: the phone stops reading and tells the app.
+            using (Peer peer = Peer.Connect())
+            {
+                while (Phone.Calls.Any(call => call == ConnectionLost))
+                {
+                    Phone.Calls.WaitFor(ConnectionLost);
+                }
+                peer.Close(false);
+                Phone.Calls.WaitFor(ConnectionLost);
+            }
+
+            // The other phone resets the connection: sending to it fails without harm, and the phone still answers.
+            using (Peer peer = Peer.Connect())
+            {
+                peer.Close(true);
+                Thread.Sleep(300);
+                Phone.Client.SendTransferComplete();
+            }
+            Peer.Connect().Dispose();
         }
 
         [Fact]

@@ -231,6 +231,13 @@ namespace JalriDex.Tests
             return JObject.Parse(message);
         }
 
+        /// <summary>Closes this side of the connection: gracefully, or with a reset.</summary>
+        internal void Close(bool reset)
+        {
+            tcp.LingerState = new LingerOption(reset, 0);
+            tcp.Close();
+        }
+
         public void Dispose()
         {
             Phone.Client.DisconnectFromDevice();

@@ -9,7 +9,7 @@ namespace JalriDex.com.welvinor.taltalix.core
     public static class TaltalixNetworkManager
     {
         public static event EventHandler<WiFiConnectionChangedEventArgs> WiFiConnectionChanged;
-        public static event EventHandler<WiFiConnectionChangedEventArgs> SocketConnectionChanged;
+        public static event EventHandler<SocketConnectionChangedEventArgs> SocketConnectionChanged;
 
         static TaltalixNetworkManager()
         {

@@ -114,8 +114,15 @@ namespace com.welvinor.taltalix.core.Services
                 Debug.WriteLine("Received: " + text);
 
                 Deployment.Current.Dispatcher.BeginInvoke(() => {
-                    TaltalixPeerDevice newPeerDevice = new TaltalixPeerDevice(text);
-                    discoveryService.DeviceUpdate(newPeerDevice);
+                    try
+                    {
+                        TaltalixPeerDevice newPeerDevice = new TaltalixPeerDevice(text);
+                        discoveryService.DeviceUpdate(newPeerDevice);
+                    }
+                    catch (Exception ex)
+                    {
+                        JalriDex.com.welvinor.taltalix.core.Analytics.TaltalixLog.LogException(TAG, "SocketOnMessageReceived", ex);
+                    }
                 });
             }
         }
@@ -129,9 +136,9 @@ namespace com.welvinor.taltalix.core.Services
                 dispatcher.BeginInvoke(new Action(() =>
                 {
                     Debug.WriteLine(TAG + "Stopping Broadcast");
-                    timer.Stop();
-                    socketMulticast.Dispose();
-                    socketBroadcast.Dispose();
+                    timer?.Stop();
+                    socketMulticast?.Dispose();
+                    socketBroadcast?.Dispose();
                 }));
             }
             catch (Exception e)

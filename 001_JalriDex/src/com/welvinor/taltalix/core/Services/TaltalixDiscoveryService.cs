@@ -568,7 +568,8 @@ namespace com.welvinor.taltalix.core.Services
                     this.replicationEngine.showPicturePairing();
 
                     //Add to list of connected devices
-                    this.connectedDevices.Add(peerDevice);
+                    if (!this.connectedDevices.Contains(peerDevice))
+                        this.connectedDevices.Add(peerDevice);
 
                     //Notify the originator that we have completed the method and we are done
                     this.SendVoidResponseFromMethodCall("startPicturePairing");
@@ -625,6 +626,7 @@ namespace com.welvinor.taltalix.core.Services
                 //Create our Device JSON here so we can attach it to any outbound messages
                 TaltalixPeerDevice me = getMyDevice();
                 JObject jsonDevice = new JObject();
+                jsonDevice["ipAddress"] = getMyIpAddress();
                 jsonDevice["manufacture"] = me.manufacture;
                 jsonDevice["model"] = me.model;
                 jsonDevice["deviceID"] = me.imei;
@@ -887,8 +889,9 @@ namespace com.welvinor.taltalix.core.Services
                 //Send data
                 this.transactionServer.SendData(rootObject);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                TaltalixLog.LogException(TAG, "SendCompletePicturePairing()", e);
             }
         }
 

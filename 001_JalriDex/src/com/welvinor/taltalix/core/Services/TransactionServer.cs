@@ -81,6 +81,12 @@ namespace com.welvinor.taltalix.core.Services
                     uint BufferSize = 4096;
 
                     uint BytesRead = await dataReader.LoadAsync(BufferSize);
+                    if (BytesRead == 0)
+                    {
+                        // The peer has closed its side: stop reading
+                        discoveryService.SocketClosed();
+                        return;
+                    }
 
                     StringBuilder sb = new StringBuilder();
 
@@ -123,19 +129,26 @@ namespace com.welvinor.taltalix.core.Services
         }
 
         public async void SendData(JObject json) {
-            if (connections.Count > 0)
+            try
             {
-                String jsonString = json.ToString(Newtonsoft.Json.Formatting.None);
-                string jsonTerminatedString = jsonString + "\n\r\0";
+                if (connections.Count > 0)
+                {
+                    String jsonString = json.ToString(Newtonsoft.Json.Formatting.None);
+                    string jsonTerminatedString = jsonString + "\n\r\0";
 
 
-                Debug.WriteLine("Sending: " + jsonTerminatedString);
-                StreamSocket socket = connections.Last<StreamSocket>();
-                DataWriter dataWriter = new DataWriter(socket.OutputStream);
-                dataWriter.WriteString(jsonTerminatedString);
-                uint data = await dataWriter.StoreAsync();
-                await dataWriter.FlushAsync();
-                dataWriter.DetachStream();
+                    Debug.WriteLine("Sending: " + jsonTerminatedString);
+                    StreamSocket socket = connections.Last<StreamSocket>();
+                    DataWriter dataWriter = new DataWriter(socket.OutputStream);
+                    dataWriter.WriteString(jsonTerminatedString);
+                    uint data = await dataWriter.StoreAsync();
+                    await dataWriter.FlushAsync();
+                    dataWriter.DetachStream();
+                }
+            }
+            catch (Exception e)
+            {
+                TaltalixLog.LogException(TAG, "SendData()", e);
             }
         }
 
@@ -157,17 +170,24 @@ namespace com.welvinor.taltalix.core.Services
             catch (Exception e)
             {
                 TaltalixLog.LogException(TAG, "OpenConnection", e);
+                throw;
             }
          
 
         }
         internal void ShutDown()
         {
+            foreach (StreamSocket connection in connections)
+            {
+                connection.Dispose();
+            }
             connections.Clear();
+            listener.Dispose();
         }
 
         public void DisconnectFromDevice()
         {
+            bool wasActive = active;
             try
             {
                 active = false;
@@ -176,7 +196,7 @@ namespace com.welvinor.taltalix.core.Services
                     connection.Dispose();
                 }
                 connections.Clear();   
-                active = true;
+                active = wasActive;
             }
             catch (Exception e)
             {
