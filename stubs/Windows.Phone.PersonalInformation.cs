@@ -1,5 +1,6 @@
 // Stands in for the Windows Phone platform: the app's own contact store, kept in PHONE_HOME/ContactStore,
-// one JSON file a saved contact (its names, RemoteId, properties and picture).
+// one JSON file a saved contact (its names, RemoteId, properties and picture), and the store's own properties
+// in the JSON file ExtendedProperties.
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -54,6 +55,7 @@ namespace Windows.Phone.PersonalInformation
     public class ContactAddress
     {
         public string StreetAddress { get; set; }
+        public string Locality { get; set; }
         public string PostalCode { get; set; }
         public string Region { get; set; }
         public string Country { get; set; }
@@ -75,10 +77,24 @@ namespace Windows.Phone.PersonalInformation
             return Task.FromResult(new ContactStore(folder));
         }
 
-        /// <summary>The store's own properties; the app has saved none.</summary>
+        private string ExtendedPropertiesFile
+        {
+            get { return Path.Combine(Folder, "ExtendedProperties"); }
+        }
+
+        /// <summary>The store's own properties, as last saved.</summary>
         public Task<IDictionary<string, object>> LoadExtendedPropertiesAsync()
         {
-            return Task.FromResult<IDictionary<string, object>>(new Dictionary<string, object>());
+            IDictionary<string, object> properties = File.Exists(ExtendedPropertiesFile)
+                ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(ExtendedPropertiesFile))
+                : new Dictionary<string, object>();
+            return Task.FromResult(properties);
+        }
+
+        public Task SaveExtendedPropertiesAsync(IReadOnlyDictionary<string, object> data)
+        {
+            File.WriteAllText(ExtendedPropertiesFile, JsonConvert.SerializeObject(data));
+            return Task.CompletedTask;
         }
 
         /// <summary>The saved contact with that RemoteId, or null.</summary>
@@ -117,7 +133,7 @@ namespace Windows.Phone.PersonalInformation
             GivenName = saved.Value<string>("GivenName");
             FamilyName = saved.Value<string>("FamilyName");
             properties = saved["Properties"].ToObject<Dictionary<string, object>>();
-            displayPicture = saved.Value<byte[]>("DisplayPicture");
+            displayPicture = (byte[])saved["DisplayPicture"];
         }
 
         public string GivenName { get; set; }

@@ -254,6 +254,7 @@ namespace JalriDex.Tests
               { ""CompleteName"": { ""FirstName"": ""Bob"" } }
             ]");
 
+            string annId;
             TaltalixContactManager manager = Phone.ContactManager();
             try
             {
@@ -263,6 +264,7 @@ namespace JalriDex.Tests
                 {
                     manager.StartTransfer();
                     JObject ann = SentContact(peer);
+                    annId = (string)ann["rawaccount.sync3"];
                     Assert.Equal(("Ann", "Lee", "Zee"), ((string)ann["firstname"], (string)ann["lastname"], (string)ann["nickname"][0]["value"]));
                     Assert.Equal(new[] { "Mobile:555 0100", "WorkFax:555 0101" }, ann["phone"].Select(phone => phone["label"] + ":" + phone["value"]));
                     Assert.Equal("Work:ann@example.org", ann["email"][0]["label"] + ":" + ann["email"][0]["value"]);
@@ -299,7 +301,8 @@ namespace JalriDex.Tests
                 using (Peer peer = Peer.Connect())
                 {
                     cancelled.StartTransfer();
-                    SentContact(peer);
+                    // Read again in a later session, the same contact has the same id.
+                    Assert.Equal(annId, (string)SentContact(peer)["rawaccount.sync3"]);
                     cancelled.CancelTransfer();
                     Acknowledge(peer);
                     Phone.Calls.WaitFor("dataManagerWasCancelled Contacts");
@@ -318,7 +321,7 @@ namespace JalriDex.Tests
 
         private static JObject Address(string street)
         {
-            return Labelled("Home", new JObject { ["street"] = street, ["postcode"] = "P1", ["region"] = "R", ["country"] = "C" });
+            return Labelled("Home", new JObject { ["street"] = street, ["city"] = "Town", ["postcode"] = "P1", ["region"] = "R", ["country"] = "C" });
         }
 
         [Fact]
@@ -348,13 +351,7 @@ namespace JalriDex.Tests
                 Phone.Calls.WaitFor("dataCountUpdated 1 3");
             }
 
-            string text = null;
-            for (int tries = 0; tries < 50 && (text == null || !text.Contains("DisplayPicture\": \"")); tries++)
-            {
-                Thread.Sleep(100);
-                text = Directory.GetFiles(Path.Combine(Phone.Home, "ContactStore"))
-                    .Select(File.ReadAllText).SingleOrDefault(stored => stored.Contains("\"GivenName\": \"Dana\""));
-            }
+            string text = StoredDana("DisplayPicture\": \"");
             Assert.NotNull(text);
             Assert.Contains("\"Birthdate\": \"1984-02-29T00:00:00", text);
             JObject saved = JObject.Parse(text);
@@ -364,12 +361,34 @@ namespace JalriDex.Tests
             Assert.Equal(("111", "222", "333", "444"), (Property("MobileTelephone"), Property("AlternateMobileTelephone"), Property("Telephone"), Property("WorkTelephone")));
             Assert.Equal(("a@x.org", "b@x.org", "c@x.org"), (Property("Email"), Property("WorkEmail"), Property("OtherEmail")));
             Assert.Equal(("1 A St", "2 B St", "3 C St"), ((string)properties["Address"]["StreetAddress"], (string)properties["WorkAddress"]["StreetAddress"], (string)properties["OtherAddress"]["StreetAddress"]));
-            Assert.Equal(("P1", "R", "C"), ((string)properties["Address"]["PostalCode"], (string)properties["Address"]["Region"], (string)properties["Address"]["Country"]));
+            Assert.Equal(("Town", "P1", "R", "C"), ((string)properties["Address"]["Locality"], (string)properties["Address"]["PostalCode"], (string)properties["Address"]["Region"], (string)properties["Address"]["Country"]));
             Assert.DoesNotContain("d@x.org", properties.ToString());
             Assert.DoesNotContain("4 D St", properties.ToString());
             Assert.Equal(("Initech", "Analyst", "Austin"), (Property("CompanyName"), Property("JobTitle"), Property("OfficeLocation")));
             Assert.Equal("Likes tea", Property("Notes"));
             Assert.Equal(picture, saved["DisplayPicture"].ToObject<byte[]>());
+
+            // Sent again, the same contact updates the one saved.
+            contact["note"] = new JArray(Labelled("", "Plays chess"));
+            using (Peer peer = Peer.Connect())
+            {
+                peer.Call("sendObject", Peer.Argument("STRING", contact));
+                Phone.Calls.WaitFor("dataCountUpdated 2 3");
+            }
+            Assert.Contains("Plays chess", StoredDana("Plays chess"));
+        }
+
+        /// <summary>The one contact store file of Dana, once it holds that text; null if it never does.</summary>
+        private static string StoredDana(string holding)
+        {
+            string text = null;
+            for (int tries = 0; tries < 50 && (text == null || !text.Contains(holding)); tries++)
+            {
+                Thread.Sleep(100);
+                text = Directory.GetFiles(Path.Combine(Phone.Home, "ContactStore"))
+                    .Select(File.ReadAllText).Where(stored => stored.Contains("\"GivenName\": \"Dana\"")).SingleOrDefault();
+            }
+            return text;
         }
 
         private static string DoesFileExist(Peer peer, string path, long length)

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Windows.Phone.PersonalInformation;
 
@@ -13,14 +15,27 @@ namespace com.welvinor.taltalix.managers
         private const string ContactStoreLocalInstanceIdKey = "LocalInstanceId";
 
         /// <summary>
-        /// The remote id tagged with the store's instance id; "" where the store has none.
+        /// Gives the store its instance id, once.
+        /// </summary>
+        public async Task SetRemoteIdGuid(ContactStore store)
+        {
+            IDictionary<string, object> storeProperties = await store.LoadExtendedPropertiesAsync();
+            if (!storeProperties.ContainsKey(ContactStoreLocalInstanceIdKey))
+            {
+                storeProperties[ContactStoreLocalInstanceIdKey] = Guid.NewGuid().ToString();
+                await store.SaveExtendedPropertiesAsync(new ReadOnlyDictionary<string, object>(storeProperties));
+            }
+        }
+
+        /// <summary>
+        /// The remote id tagged with the store's instance id; "" where the store has none, or there is no remote id.
         /// </summary>
         public async Task<string> GetTaggedRemoteId(ContactStore store, string remoteId)
         {
             IDictionary<string, object> storeProperties = await store.LoadExtendedPropertiesAsync();
 
             object instanceId;
-            if (!storeProperties.TryGetValue(ContactStoreLocalInstanceIdKey, out instanceId))
+            if (string.IsNullOrEmpty(remoteId) || !storeProperties.TryGetValue(ContactStoreLocalInstanceIdKey, out instanceId))
             {
                 return "";
             }

@@ -16,6 +16,8 @@ using Newtonsoft.Json.Linq;
 using com.welvinor.taltalix.core;
 using JalriDex.com.welvinor.taltalix.core.Analytics;
 using System.Diagnostics;
+using System.Security.Cryptography;
+using System.Text;
 using JalriDex.com.welvinor.taltalix.core.Objects;
 
 namespace com.welvinor.taltalix.managers
@@ -24,6 +26,7 @@ namespace com.welvinor.taltalix.managers
 	{	
 		//READ VARS
 		private ContactStore store;
+		private Task storeOpened;
 		private IEnumerable<Contact> contactsReadEnumerator = null;
 		
 		//SEND VARS
@@ -40,9 +43,10 @@ namespace com.welvinor.taltalix.managers
          
         public void OpenContactStore()
         {
-			Task.Run(async () =>
+			storeOpened = Task.Run(async () =>
 			{
 				store = await ContactStore.CreateOrOpenAsync(Windows.Phone.PersonalInformation.ContactStoreSystemAccessMode.ReadWrite, ContactStoreApplicationAccessMode.ReadOnly);
+				await (new RemoteIdHelper()).SetRemoteIdGuid(store);
 			});
         }
 		
@@ -92,8 +96,8 @@ namespace com.welvinor.taltalix.managers
 
 					jsonData = new JObject();
 
-					jsonData[TaltalixContactObject.CONTACT_KEY_UNIQUE_ID] = contact.GetHashCode();
-					jsonData[TaltalixContactObject.CONTACT_KEY_SOURCE_ID] = contact.GetHashCode();
+					jsonData[TaltalixContactObject.CONTACT_KEY_UNIQUE_ID] = StableHashCode(contact);
+					jsonData[TaltalixContactObject.CONTACT_KEY_SOURCE_ID] = StableHashCode(contact);
 
 					if (contact.CompleteName != null)
 					{
@@ -305,6 +309,7 @@ namespace com.welvinor.taltalix.managers
 						Deployment.Current.Dispatcher.BeginInvoke(() =>
 						{
 							WriteableBitmap myImage = PictureDecoder.DecodeJpeg(imageStream);
+							imageStream.Dispose();
 					
 							using(MemoryStream ms = new MemoryStream()){
 							
@@ -337,6 +342,18 @@ namespace com.welvinor.taltalix.managers
 			}catch (Exception e)
 			{
 				TaltalixLog.LogException (TAG, "SendNextContact()", e);
+			}
+		}
+		
+		/// <summary>A hash of the contact's names, numbers and email addresses: the same in every session, unlike GetHashCode().</summary>
+		private static int StableHashCode(Contact contact)
+		{
+			string key = (contact.CompleteName == null) ? "" : contact.CompleteName.FirstName + "|" + contact.CompleteName.MiddleName + "|" + contact.CompleteName.LastName + "|" + contact.CompleteName.Suffix + "|" + contact.CompleteName.Title;
+			foreach (ContactPhoneNumber phoneNum in contact.PhoneNumbers) key += "|" + phoneNum.PhoneNumber;
+			foreach (ContactEmailAddress emailAdd in contact.EmailAddresses) key += "|" + emailAdd.EmailAddress;
+			using (SHA1 sha1 = SHA1.Create())
+			{
+				return BitConverter.ToInt32(sha1.ComputeHash(Encoding.UTF8.GetBytes(key)), 0);
 			}
 		}
 		
@@ -389,6 +406,7 @@ namespace com.welvinor.taltalix.managers
 		{
 			Task.Run(async () => {
 				try {
+					await storeOpened;
 					//GET THE CONTACT FROM THE PHONE AND CREATE A NEW ONE IF ITS NEW TO THE PHONE
 					string remoteID = await (new RemoteIdHelper()).GetTaggedRemoteId(store, contactObject.getUniqueID());
 					StoredContact phoneContact = null; 
@@ -400,6 +418,7 @@ namespace com.welvinor.taltalix.managers
 					{
 						phoneContact = await store.FindContactByRemoteIdAsync(remoteID);
 						if(phoneContact == null) phoneContact = new StoredContact(this.store);
+						phoneContact.RemoteId = remoteID;
 					}				
 					
 					//NOW THAT WE HAVE THE CONTACT ITS TIME TO TRANSFER THE DATA INTO IT
@@ -436,7 +455,7 @@ namespace com.welvinor.taltalix.managers
 						SaveRelations(props, contactObject, phoneContact);
 						
 						//SAVE AVATAR IMAGE
-						SaveAvatarImage(props, contactObject, phoneContact);
+						await SaveAvatarImage(props, contactObject, phoneContact);
 						
 						//WAIT AND SAVE CONTACT
 						await phoneContact.SaveAsync();							
@@ -493,6 +512,7 @@ namespace com.welvinor.taltalix.managers
 			JArray notes = contactObject.getNotes();
 			if (notes != null && notes.Count > 0) {
 				string type = null, note = null, label = null;
+				string noteList = null;
 					
 				foreach (JObject item in notes) {
 					type = (string) item.GetValue(TaltalixReplicationObject.REPLICATION_KEY_TYPE);
@@ -501,8 +521,12 @@ namespace com.welvinor.taltalix.managers
 					
 					if (note != null && note.Length > 0) 
 					{
-						props[KnownContactProperties.Notes] = note;
+						noteList = (noteList == null) ? note : noteList + "\n" + note;
 					}
+				}
+				
+				if (noteList != null) {
+					props[KnownContactProperties.Notes] = noteList;
 				}
 			}
 		}
@@ -532,9 +556,9 @@ namespace com.welvinor.taltalix.managers
 			}
 		}		
 		
-		private void SaveAvatarImage(IDictionary<string, object> props, TaltalixContactObject contactObject, StoredContact phoneContact)
+		private Task SaveAvatarImage(IDictionary<string, object> props, TaltalixContactObject contactObject, StoredContact phoneContact)
 		{
-			Task.Run(async () => {
+			return Task.Run(async () => {
 				try {
 					StorageFolder photoTempsFolder = null;
 					StorageFile photosTempFile = null;
@@ -614,6 +638,7 @@ namespace com.welvinor.taltalix.managers
 					add.PostalCode = (postcode != null && !postcode.Equals("")) ? postcode : "";
 					add.Region = (region != null && !region.Equals("")) ? region : "";
 					add.Country = (country != null && !country.Equals("")) ? country : "";
+					add.Locality = (city != null && !city.Equals("")) ? city : "";
 						
 					//COPY ADDRESS AS CHANGED
 					if (j == 0) props[KnownContactProperties.Address] = add;
@@ -670,7 +695,8 @@ namespace com.welvinor.taltalix.managers
 						props[KnownContactProperties.WorkFax] = phonenumber;
 						
 					}else {
-						props[KnownContactProperties.Telephone] = phonenumber;
+						if (!props.ContainsKey(KnownContactProperties.Telephone))			props[KnownContactProperties.Telephone] = phonenumber;
+						else								props[KnownContactProperties.AlternateTelephone] = phonenumber;
 					}
 				}
 			} catch (Exception e) {

@@ -253,11 +253,10 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
                         string[] dateParts = birthday.Split('-');
 
-                        if (dateParts.Length == 3)
+                        int year, month, day;
+                        if (dateParts.Length == 3 && int.TryParse(dateParts[0], out year) &&
+                            int.TryParse(dateParts[1], out month) && int.TryParse(dateParts[2], out day))
                         {
-                            int year = int.Parse(dateParts[0]);
-                            int month = int.Parse(dateParts[1]);
-                            int day = int.Parse(dateParts[2]);
                             birthday = year + "-" + month + "-" + day; //Replace 03 to 3 
                             break;
                         }
