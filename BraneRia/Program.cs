@@ -108,11 +108,20 @@ namespace BraneRia
                 Console.WriteLine(index + ": " + pairManager.getPicturePathForIndex(index));
             }
 
-            // The engine answers the peer once this returns; the choice comes later.
+            // The engine answers the peer once this returns; the choice comes later, asked again until it is a number.
             Task.Run(delegate()
             {
-                pairManager.actualPictureIndex = int.Parse(Console.ReadLine());
-                client.CompletePicturePairing();
+                int choice = 0;
+                string line;
+                while ((line = Console.ReadLine()) != null && !int.TryParse(line, out choice))
+                {
+                    Console.WriteLine(AppResources.PicturePairingScreenReceiverTitle);
+                }
+                if (line != null)
+                {
+                    pairManager.actualPictureIndex = choice;
+                    client.CompletePicturePairing();
+                }
             });
         }
 
@@ -229,6 +238,7 @@ namespace BraneRia
         public void dataManagerWasCancelled(TaltalixDataManager manager)
         {
             Console.WriteLine(AppResources.TransferInterruptedDialogTitle);
+            ExitOnNextLine();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -120,6 +121,38 @@ namespace JalriDex.Tests
                 JObject complete = peer.Receive();
                 Assert.Equal("completePicturePairing", (string)complete["methodName"]);
                 Assert.Equal(2, (int)complete["methodArguments"][0]["methodArgumentValue"]);
+            }
+
+            // The receiving phone's program asks again until the choice is a number.
+            ProcessStartInfo program = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            program.ArgumentList.Add(typeof(BraneRia.Program).Assembly.Location);
+            program.ArgumentList.Add("receive");
+            program.Environment["PHONE_ADDRESS"] = "127.0.0.6";
+            program.Environment["PHONE_HOME"] = Path.Combine(Phone.Home, "receiver");
+            using (Process receiver = Process.Start(program))
+            {
+                try
+                {
+                    string line;
+                    while ((line = receiver.StandardOutput.ReadLine()) != AppResources.BroadcastingPageText1)
+                    {
+                        Assert.NotNull(line);
+                    }
+                    using (Peer peer = new Peer(new TcpClient("127.0.0.6", 6000)))
+                    {
+                        Peer.AssertVoid(peer.Call("startPicturePairing", Peer.Argument("INTEGER", 1)), "startPicturePairing");
+                        receiver.StandardInput.WriteLine("one");
+                        receiver.StandardInput.WriteLine();
+                        receiver.StandardInput.WriteLine("1");
+                        JObject complete = peer.Receive();
+                        Assert.Equal("completePicturePairing", (string)complete["methodName"]);
+                        Assert.Equal(1, (int)complete["methodArguments"][0]["methodArgumentValue"]);
+                    }
+                }
+                finally
+                {
+                    receiver.Kill();
+                }
             }
         }
 
