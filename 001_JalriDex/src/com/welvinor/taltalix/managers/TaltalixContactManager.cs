@@ -96,8 +96,9 @@ namespace com.welvinor.taltalix.managers
 
 					jsonData = new JObject();
 
-					jsonData[TaltalixContactObject.CONTACT_KEY_UNIQUE_ID] = StableHashCode(contact);
-					jsonData[TaltalixContactObject.CONTACT_KEY_SOURCE_ID] = StableHashCode(contact);
+					int contactID = StableHashCode(contact);
+					jsonData[TaltalixContactObject.CONTACT_KEY_UNIQUE_ID] = contactID;
+					jsonData[TaltalixContactObject.CONTACT_KEY_SOURCE_ID] = contactID;
 
 					if (contact.CompleteName != null)
 					{
