@@ -130,57 +130,57 @@ namespace com.welvinor.taltalix.core
 
             switch (dataType)
             {
-                case (3):
+                case JalriDexConstants.DATATYPE_CONTACT:
                     {
                         replicationObject = new TaltalixContactObject(jsonPayload);
                         break;
                     }
-                case (5):
+                case JalriDexConstants.DATATYPE_REMINDER:
                     {
                         replicationObject = new TaltalixReminderObject(jsonPayload);
                         break;
                     }
-                case (6):
+                case JalriDexConstants.DATATYPE_CALENDAR_EVENT:
                     {
                         replicationObject = new TaltalixCalendarObject(jsonPayload);
                         break;
                     }
-                case (7):
+                case JalriDexConstants.DATATYPE_DOCUMENT:
                     {
                         replicationObject = new TaltalixDocumentObject(jsonPayload);
                         break;
                     }
-                case (8):
+                case JalriDexConstants.DATATYPE_MESSAGE:
                     {
                         replicationObject = new TaltalixMessageObject(jsonPayload);
                         break;
                     }
-                case (9):
+                case JalriDexConstants.DATATYPE_CALLLOG:
                     {
                         replicationObject = new TaltalixCallLogObject(jsonPayload);
                         break;
                     }
-                case (10):
+                case JalriDexConstants.DATATYPE_SETTING:
                     {
                         replicationObject = new TaltalixSettingObject(jsonPayload);
                         break;
                     }
-                case (11):
+                case JalriDexConstants.DATATYPE_APPS:
                     {
                         replicationObject = new TaltalixAppObject(jsonPayload);
                         break;
                     }
-                case (12):
+                case JalriDexConstants.DATATYPE_AUDIO:
                     {
                         replicationObject = new TaltalixAudioObject(jsonPayload);
                         break;
                     }
-                case (13):
+                case JalriDexConstants.DATATYPE_PHOTO:
                     {
                         replicationObject = new TaltalixPhotoObject(jsonPayload);
                         break;
                     }
-                case (14):
+                case JalriDexConstants.DATATYPE_VIDEO:
                     {
                         replicationObject = new TaltalixVideoObject(jsonPayload);
                         break;
@@ -226,7 +226,7 @@ namespace com.welvinor.taltalix.core
         {
             // Send back to enterprise app
             int dataType = (int)jsonPayload.GetValue("data.type");
-            if (dataType == 101)
+            if (dataType == JalriDexConstants.DATATYPE_PROGRESS_SETUP)
             {
                 TaltalixProgressSetupList transferSetupObject = new TaltalixProgressSetupList(jsonPayload);
 

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using com.welvinor.taltalix.core;
 using com.welvinor.taltalix.core.Objects;
 using JalriDex.com.welvinor.taltalix.core.Objects;
+using JalriDex.com.welvinor.taltalix.core;
 
 namespace com.welvinor.taltalix.managers
 {
@@ -18,7 +19,7 @@ namespace com.welvinor.taltalix.managers
 
         public override int ClassType
         {
-            get { return 11; }
+            get { return JalriDexConstants.DATATYPE_APPS; }
         }
 
         public override int ClassVersion

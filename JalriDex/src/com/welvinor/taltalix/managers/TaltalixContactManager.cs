@@ -19,6 +19,7 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Text;
 using JalriDex.com.welvinor.taltalix.core.Objects;
+using JalriDex.com.welvinor.taltalix.core;
 
 namespace com.welvinor.taltalix.managers
 {
@@ -743,7 +744,7 @@ namespace com.welvinor.taltalix.managers
 
 		public override int ClassType {
 			get {
-				return 3;
+				return JalriDexConstants.DATATYPE_CONTACT;
 			}
 		}
 

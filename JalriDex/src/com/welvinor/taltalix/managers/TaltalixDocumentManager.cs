@@ -1,3 +1,5 @@
+using JalriDex.com.welvinor.taltalix.core;
+
 namespace com.welvinor.taltalix.managers
 {
     public class TaltalixDocumentManager : TaltalixMediaManager
@@ -6,7 +8,7 @@ namespace com.welvinor.taltalix.managers
 
         public override int ClassType
         {
-            get { return 7; }
+            get { return JalriDexConstants.DATATYPE_DOCUMENT; }
         }
 
         public override int ClassVersion

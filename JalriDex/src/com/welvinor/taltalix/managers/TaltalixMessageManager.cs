@@ -1,3 +1,5 @@
+using JalriDex.com.welvinor.taltalix.core;
+
 namespace com.welvinor.taltalix.managers
 {
     public class TaltalixMessageManager : TaltalixDataManager
@@ -6,7 +8,7 @@ namespace com.welvinor.taltalix.managers
 
         public override int ClassType
         {
-            get { return 8; }
+            get { return JalriDexConstants.DATATYPE_MESSAGE; }
         }
 
         public override int ClassVersion

@@ -6,7 +6,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixAppObject : TaltalixReplicationObject
     {
         public TaltalixAppObject(JObject jsonData)
-            : base(jsonData, 11)
+            : base(jsonData, JalriDexConstants.DATATYPE_APPS)
         {
         }
     }

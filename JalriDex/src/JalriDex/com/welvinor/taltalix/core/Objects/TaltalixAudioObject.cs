@@ -6,7 +6,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixAudioObject : TaltalixReplicationObject
     {
         public TaltalixAudioObject(JObject jsonData)
-            : base(jsonData, 12)
+            : base(jsonData, JalriDexConstants.DATATYPE_AUDIO)
         {
         }
     }

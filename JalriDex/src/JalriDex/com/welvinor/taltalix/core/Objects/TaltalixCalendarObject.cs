@@ -6,7 +6,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixCalendarObject : TaltalixReplicationObject
     {
         public TaltalixCalendarObject(JObject jsonData)
-            : base(jsonData, 6)
+            : base(jsonData, JalriDexConstants.DATATYPE_CALENDAR_EVENT)
         {
         }
     }

@@ -6,7 +6,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixCallLogObject : TaltalixReplicationObject
     {
         public TaltalixCallLogObject(JObject jsonData)
-            : base(jsonData, 9)
+            : base(jsonData, JalriDexConstants.DATATYPE_CALLLOG)
         {
         }
     }

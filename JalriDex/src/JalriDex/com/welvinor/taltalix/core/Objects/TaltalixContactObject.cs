@@ -58,12 +58,12 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
         public override int ClassType()
         {
-            return 3;
+            return JalriDexConstants.DATATYPE_CONTACT;
         }
 
 
         public TaltalixContactObject(JObject jsonData)
-            : base(jsonData, 3)
+            : base(jsonData, JalriDexConstants.DATATYPE_CONTACT)
         {
         }
 

@@ -6,7 +6,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixDocumentObject : TaltalixReplicationObject
     {
         public TaltalixDocumentObject(JObject jsonData)
-            : base(jsonData, 7)
+            : base(jsonData, JalriDexConstants.DATATYPE_DOCUMENT)
         {
         }
     }

@@ -6,7 +6,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixMessageObject : TaltalixReplicationObject
     {
         public TaltalixMessageObject(JObject jsonData)
-            : base(jsonData, 8)
+            : base(jsonData, JalriDexConstants.DATATYPE_MESSAGE)
         {
         }
     }

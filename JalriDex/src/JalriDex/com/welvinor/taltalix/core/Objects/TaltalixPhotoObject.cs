@@ -6,7 +6,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixPhotoObject : TaltalixReplicationObject
     {
         public TaltalixPhotoObject(JObject jsonData)
-            : base(jsonData, 13)
+            : base(jsonData, JalriDexConstants.DATATYPE_PHOTO)
         {
         }
     }

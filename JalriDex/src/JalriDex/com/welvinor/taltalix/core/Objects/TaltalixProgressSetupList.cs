@@ -28,12 +28,12 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
         }
 
         public TaltalixProgressSetupList(JObject jsonData)
-            : base(jsonData, 101)
+            : base(jsonData, JalriDexConstants.DATATYPE_PROGRESS_SETUP)
         {
         }
 
         public TaltalixProgressSetupList()
-            : base(new JObject(), 101)
+            : base(new JObject(), JalriDexConstants.DATATYPE_PROGRESS_SETUP)
         {
             dataListTransfering = new JArray();
             dataListSkipped = new JArray();

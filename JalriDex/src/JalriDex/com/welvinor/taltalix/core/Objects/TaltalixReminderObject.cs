@@ -6,7 +6,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixReminderObject : TaltalixReplicationObject
     {
         public TaltalixReminderObject(JObject jsonData)
-            : base(jsonData, 21)
+            : base(jsonData, JalriDexConstants.DATATYPE_CALENDAR_REMINDER)
         {
         }
     }

@@ -7,7 +7,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixSettingObject : TaltalixReplicationObject
     {
         public TaltalixSettingObject(JObject jsonData)
-            : base(jsonData, 10)
+            : base(jsonData, JalriDexConstants.DATATYPE_SETTING)
         {
         }
     }

@@ -6,7 +6,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
     class TaltalixVideoObject : TaltalixReplicationObject
     {
         public TaltalixVideoObject(JObject jsonData)
-            : base(jsonData, 14)
+            : base(jsonData, JalriDexConstants.DATATYPE_VIDEO)
         {
         }
     }
