@@ -49,10 +49,10 @@ namespace com.welvinor.taltalix.core
                 string uniStr = System.Convert.ToBase64String(uniqueId);
                 myDevice.imei = uniStr;
                 myDevice.uuid = uniStr.GetHashCode() + "";
-                myDevice.os = "WindowsPhone";
+                myDevice.os = JalriDexConstants.DEVICE_VALUE_OS;
                 myDevice.osVerison = DeviceStatus.DeviceFirmwareVersion;
-                myDevice.applicationDomain = "com.switch.N.walk";
-                myDevice.alljoynSupported = "false";
+                myDevice.applicationDomain = JalriDexConstants.DEVICE_VALUE_APPLICATION_DOMAIN;
+                myDevice.alljoynSupported = JalriDexConstants.DEVICE_VALUE_ALLJOYN_NOT_SUPPORTED;
             }
         }
         internal string getMyDeviceDisplayName()
@@ -124,7 +124,7 @@ namespace com.welvinor.taltalix.core
         /// <param name="jsonPayload"></param>
         internal void receivedJSONMessage(JObject jsonPayload)
         {
-            int dataType = (int)jsonPayload.GetValue("data.type");
+            int dataType = (int)jsonPayload.GetValue(JalriDexConstants.DATA_TYPE_KEY);
 
             TaltalixReplicationObject replicationObject = null;
 
@@ -225,7 +225,7 @@ namespace com.welvinor.taltalix.core
         internal void didReceivePrepareToReceive(JObject jsonPayload)
         {
             // Send back to enterprise app
-            int dataType = (int)jsonPayload.GetValue("data.type");
+            int dataType = (int)jsonPayload.GetValue(JalriDexConstants.DATA_TYPE_KEY);
             if (dataType == JalriDexConstants.DATATYPE_PROGRESS_SETUP)
             {
                 TaltalixProgressSetupList transferSetupObject = new TaltalixProgressSetupList(jsonPayload);

@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json.Linq;
+using JalriDex.com.welvinor.taltalix.core;
 
 namespace com.welvinor.taltalix.core
 {
@@ -17,7 +18,7 @@ namespace com.welvinor.taltalix.core
         {
             this.jsonObject = json;
             this.dataType = dataType;
-            this.jsonObject["data.type"] = this.dataType;
+            this.jsonObject[JalriDexConstants.DATA_TYPE_KEY] = this.dataType;
         }
 
         public virtual int ClassType()

@@ -1,4 +1,5 @@
 using System;
+using JalriDex.com.welvinor.taltalix.core;
 
 namespace com.welvinor.taltalix.core.Objects
 {
@@ -11,15 +12,15 @@ namespace com.welvinor.taltalix.core.Objects
         public TaltalixPeerDevice(String jsonString)
         {
             var jsonObject = Newtonsoft.Json.Linq.JObject.Parse(jsonString);
-            ipAddress = jsonObject.Value<string>("ipAddress");
-            manufacture = jsonObject.Value<string>("manufacture");
-            model = jsonObject.Value<string>("model");
-            imei = jsonObject.Value<string>("deviceID");
-            uuid = jsonObject.Value<string>("uuid");
-            os = jsonObject.Value<string>("os");
-            osVerison = jsonObject.Value<string>("os.version");
-            alljoynSupported = jsonObject.Value<string>("AllJoynSupported");
-            applicationDomain = jsonObject.Value<string>("appplicationDomain");
+            ipAddress = jsonObject.Value<string>(JalriDexConstants.DEVICE_KEY_IP_ADDRESS);
+            manufacture = jsonObject.Value<string>(JalriDexConstants.DEVICE_KEY_MANUFACTURE);
+            model = jsonObject.Value<string>(JalriDexConstants.DEVICE_KEY_MODEL);
+            imei = jsonObject.Value<string>(JalriDexConstants.DEVICE_KEY_IMEI);
+            uuid = jsonObject.Value<string>(JalriDexConstants.DEVICE_KEY_UUID);
+            os = jsonObject.Value<string>(JalriDexConstants.DEVICE_KEY_OS);
+            osVerison = jsonObject.Value<string>(JalriDexConstants.DEVICE_KEY_OS_VERSION);
+            alljoynSupported = jsonObject.Value<string>(JalriDexConstants.DEVICE_KEY_ALLJOYN_SUPPORTED);
+            applicationDomain = jsonObject.Value<string>(JalriDexConstants.DEVICE_KEY_APPLICATION_DOMAIN);
         }
 
         public string ipAddress { get; set; }

@@ -13,6 +13,7 @@ using Windows.Storage.Streams;
 using com.welvinor.taltalix.core.Objects;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using JalriDex.com.welvinor.taltalix.core;
 
 namespace com.welvinor.taltalix.core.Services
 {
@@ -151,16 +152,16 @@ namespace com.welvinor.taltalix.core.Services
         {
             TaltalixPeerDevice me = discoveryService.getMyDevice();
             JObject jsonObj = new JObject();
-            jsonObj["ipAddress"] = discoveryService.getMyIpAddress();
-            jsonObj["manufacture"] = me.manufacture;
-            jsonObj["model"] = me.model;
-            jsonObj["deviceID"] = me.imei;
-            jsonObj["uuid"] = me.uuid;
-            jsonObj["os"] = me.os;
-            jsonObj["os.version"] = me.osVerison;
-            jsonObj["appplicationDomain"] = me.applicationDomain;
-            jsonObj["AllJoynSupported"] = me.alljoynSupported;
-            jsonObj["timestamp"] = "55";
+            jsonObj[JalriDexConstants.DEVICE_KEY_IP_ADDRESS] = discoveryService.getMyIpAddress();
+            jsonObj[JalriDexConstants.DEVICE_KEY_MANUFACTURE] = me.manufacture;
+            jsonObj[JalriDexConstants.DEVICE_KEY_MODEL] = me.model;
+            jsonObj[JalriDexConstants.DEVICE_KEY_IMEI] = me.imei;
+            jsonObj[JalriDexConstants.DEVICE_KEY_UUID] = me.uuid;
+            jsonObj[JalriDexConstants.DEVICE_KEY_OS] = me.os;
+            jsonObj[JalriDexConstants.DEVICE_KEY_OS_VERSION] = me.osVerison;
+            jsonObj[JalriDexConstants.DEVICE_KEY_APPLICATION_DOMAIN] = me.applicationDomain;
+            jsonObj[JalriDexConstants.DEVICE_KEY_ALLJOYN_SUPPORTED] = me.alljoynSupported;
+            jsonObj[JalriDexConstants.DEVICE_KEY_TIMESTAMP] = "55";
             String theMessage = jsonObj.ToString() + "\r\n";
             return theMessage;
         }

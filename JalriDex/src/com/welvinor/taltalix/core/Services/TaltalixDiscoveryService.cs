@@ -104,64 +104,64 @@ namespace com.welvinor.taltalix.core.Services
 
                 //Parse the inbound message
                 JObject rootObject = JObject.Parse(jsonString);
-                string methodName = rootObject.Value<string>("methodName");
-                JArray methodReturn = rootObject.Value<JArray>("methodReturn");
-                JArray methodArguments = rootObject.Value<JArray>("methodArguments");
-                JObject device = rootObject.Value<JObject>("fromDevice");
+                string methodName = rootObject.Value<string>(JalriDexConstants.METHOD_NAME);
+                JArray methodReturn = rootObject.Value<JArray>(JalriDexConstants.METHOD_RETURN);
+                JArray methodArguments = rootObject.Value<JArray>(JalriDexConstants.METHOD_ARGUMENTS);
+                JObject device = rootObject.Value<JObject>(JalriDexConstants.METHOD_SENDER);
 
-                if (methodName.Equals("startPicturePairing"))
+                if (methodName.Equals(JalriDexConstants.METHOD_NAME_START_PICTURE_PAIRING))
                 {
                     this.didReceiveStartPicturePairing(methodArguments, device, methodReturn);
                 }
-                else if (methodName.Equals("completePicturePairing"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_COMPLETE_PICTURE_PAIRING))
                 {
                     this.didReceiveCompletePicturePairing(methodArguments, device, methodReturn);
                 }
 
-                else if (methodName.Equals("cancelPicturePairing"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_CANCEL_PICTURE_PAIRING))
                 {
                     this.didReceiveCancelPicturePairing(methodArguments, device, methodReturn);
                 }
 
-                else if (methodName.Equals("transferManifest"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_TRANSFER_MANIFEST))
                 {
                     this.didReceiveTransferManifest(methodArguments, device, methodReturn);
                 }
 
-                else if (methodName.Equals("sendObject"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_SEND_OBJECT))
                 {
                     this.didReceiveObject(methodArguments, device, methodReturn);
                 }
 
-                else if (methodName.Equals("endTransfer"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_TRANSFER_COMPLETE))
                 {
                     this.didReceiveTransferComplete(methodArguments, device, methodReturn);
                 }
 
-                else if (methodName.Equals("exchangeClassDefinitions"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_EXCHANGE_CLASS_DEFINITIONS))
                 {
                     this.didReceiveExchangeClassDefinitions(methodArguments, device, methodReturn);
                 }
 
-                else if (methodName.Equals("ShowScreen"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_SHOW_SCREEN))
                 {
                     this.didReceiveShowScreen(methodArguments, device, methodReturn);
                 }
 
-                else if (methodName.Equals("cancelTransfer"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_CANCEL_TRANSFER))
                 {
                     this.didReceiveCancelTransfer(methodArguments, device, methodReturn);
                 }
 
-                else if (methodName.Equals("DoesFileExist"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_DOES_FILE_EXIST))
                 {
                     this.didReceiveDoesFileExist(methodArguments, device, methodReturn);
                 }
-                else if (methodName.Equals("FileReceived"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_FILE_RECEIVED))
                 {
                     this.didReceiveFileConfirmation(methodArguments, device, methodReturn);
                 }
-                else if (methodName.Equals("keepAlive"))
+                else if (methodName.Equals(JalriDexConstants.METHOD_NAME_KEEP_ALIVE))
                 {
                     this.didReceiveKeepAlive(methodArguments, device, methodReturn);
                 }
@@ -183,7 +183,7 @@ namespace com.welvinor.taltalix.core.Services
             {
                 try
                 {
-                    SendVoidResponseFromMethodCall("keepAlive");
+                    SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_KEEP_ALIVE);
                 }
                 catch (Exception e)
                 {
@@ -206,15 +206,15 @@ namespace com.welvinor.taltalix.core.Services
                     long filelength = 0;
 
                     JToken token = methodArguments.First;
-                    filepath = token.Value<string>("methodArgumentValue");
+                    filepath = token.Value<string>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     token = token.Next;
-                    filelength = token.Value<long>("methodArgumentValue");
+                    filelength = token.Value<long>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     //Notify the caller
                     this.replicationEngine.didReceiveFileReceived(filepath, filelength);
 
-                    SendVoidResponseFromMethodCall("FileReceived");
+                    SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_FILE_RECEIVED);
                 }
                 catch (Exception e)
                 {
@@ -237,10 +237,10 @@ namespace com.welvinor.taltalix.core.Services
                     long filelength = 0;
 
                     JToken token = methodArguments.First;
-                    filepath = token.Value<string>("methodArgumentValue");
+                    filepath = token.Value<string>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     token = token.Next;
-                    filelength = token.Value<long>("methodArgumentValue");
+                    filelength = token.Value<long>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     //Notify the caller
                     bool doesFileExist =
@@ -250,14 +250,14 @@ namespace com.welvinor.taltalix.core.Services
                     JObject rootObject = new JObject();
                     JArray methodReturn = new JArray();
                     JObject retValue = new JObject();
-                    retValue["methodReturnType"] = "BOOLEAN";
-                    retValue["methodReturnValue"] = GetBooleanString(doesFileExist);
+                    retValue[JalriDexConstants.METHOD_RETURN_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_BOOLEAN;
+                    retValue[JalriDexConstants.METHOD_RETURN_VALUE] = GetBooleanString(doesFileExist);
                     methodReturn.Add(retValue);
-                    rootObject["methodName"] = "DoesFileExist";
-                    rootObject["methodReturn"] = methodReturn;
+                    rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_DOES_FILE_EXIST;
+                    rootObject[JalriDexConstants.METHOD_RETURN] = methodReturn;
 
                     //Put my device information
-                    rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                    rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                     //Send the result
                     this.transactionServer.SendData(rootObject);
@@ -283,7 +283,7 @@ namespace com.welvinor.taltalix.core.Services
                     this.replicationEngine.didReceiveTransferCancel();
 
                     //Notify the originator that we have completed the method and we are done
-                    SendVoidResponseFromMethodCall("cancelTransfer");
+                    SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_CANCEL_TRANSFER);
                 }
                 catch (Exception e)
                 {
@@ -304,13 +304,13 @@ namespace com.welvinor.taltalix.core.Services
                     int screenId = 0;
 
                     JToken token = methodArguments.First;
-                    screenId = token.Value<int>("methodArgumentValue"); ;
+                    screenId = token.Value<int>(JalriDexConstants.METHOD_ARGUMENT_VALUE); ;
 
                     //Notify the caller
                     this.replicationEngine.didReceiveShowScreen(screenId);
 
                     //Notify the originator that we have completed the method and we are done
-                    SendVoidResponseFromMethodCall("ShowScreen");
+                    SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_SHOW_SCREEN);
                 }
                 catch (Exception e)
                 {
@@ -331,7 +331,7 @@ namespace com.welvinor.taltalix.core.Services
 
                     //Get the object associated with this argument
                     JToken token = methodArguments.First;
-                    object1 = token.Value<JObject>("methodArgumentValue");
+                    object1 = token.Value<JObject>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     //Let the service know that we received the object
                     object2 = this.replicationEngine.didReceiveExchangeClassDefinitions(object1, TaltalixClassDefinitions.EClassDefintionConfiguration.eClassDefinitionConfigurationAsReceiver);
@@ -339,14 +339,14 @@ namespace com.welvinor.taltalix.core.Services
                     JObject rootObject = new JObject();
                     JArray methodReturn = new JArray();
                     JObject retValue = new JObject();
-                    retValue["methodReturnType"] = "STRING";
-                    retValue["methodReturnValue"] = object2;
+                    retValue[JalriDexConstants.METHOD_RETURN_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_STRING;
+                    retValue[JalriDexConstants.METHOD_RETURN_VALUE] = object2;
                     methodReturn.Add(retValue);
-                    rootObject["methodName"] = "exchangeClassDefinitions";
-                    rootObject["methodReturn"] = methodReturn;
+                    rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_EXCHANGE_CLASS_DEFINITIONS;
+                    rootObject[JalriDexConstants.METHOD_RETURN] = methodReturn;
 
                     //Put my device information
-                    rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                    rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                     //Send the result
                     this.transactionServer.SendData(rootObject);
@@ -366,7 +366,7 @@ namespace com.welvinor.taltalix.core.Services
                 //extract the returned object and notify the service
                 JObject object1 = null;
                 JToken token = methodReturnValues.First;
-                object1 = token.Value<JObject>("methodReturnValue");
+                object1 = token.Value<JObject>(JalriDexConstants.METHOD_RETURN_VALUE);
 
                 //Let the service know that we received the object
                 this.replicationEngine.didReceiveExchangeClassDefinitions(object1, TaltalixClassDefinitions.EClassDefintionConfiguration.eClassDefinitionConfigurationAsSender);
@@ -387,7 +387,7 @@ namespace com.welvinor.taltalix.core.Services
                     //Notify the caller
                     this.replicationEngine.didReceiveTransferComplete();
 
-                    SendVoidResponseFromMethodCall("endTransfer");
+                    SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_TRANSFER_COMPLETE);
                 }
                 catch (Exception e)
                 {
@@ -401,8 +401,8 @@ namespace com.welvinor.taltalix.core.Services
             if (null != methodReturnValues)
             {
                 JToken token = methodReturnValues.First;
-                JObject replicationObjectHeader = token.Value<JObject>("methodReturnValue");
-                int taltalixDataType = replicationObjectHeader.Value<int>("data.type");
+                JObject replicationObjectHeader = token.Value<JObject>(JalriDexConstants.METHOD_RETURN_VALUE);
+                int taltalixDataType = replicationObjectHeader.Value<int>(JalriDexConstants.DATA_TYPE_KEY);
 
                 //Notify the caller
                 this.replicationEngine.dataJustSent(taltalixDataType);
@@ -413,7 +413,7 @@ namespace com.welvinor.taltalix.core.Services
                 {
                     //Extract and convert the json object so we can figure out what type it is.
                     JToken token = methodArguments.First;
-                    JObject theObject = token.Value<JObject>("methodArgumentValue");
+                    JObject theObject = token.Value<JObject>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     //Let the service know that we received the object
                     this.replicationEngine.receivedJSONMessage(theObject);
@@ -421,17 +421,17 @@ namespace com.welvinor.taltalix.core.Services
                     JObject rootObject = new JObject();
                     JArray methodReturn = new JArray();
                     JObject retValue = new JObject();
-                    retValue["methodReturnType"] = "JSON_OBJECT";
+                    retValue[JalriDexConstants.METHOD_RETURN_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_JSON_OBJECT;
                     JObject retObject = new JObject();
-                    retObject["data.type"] = theObject.Value<int>("data.type");
+                    retObject[JalriDexConstants.DATA_TYPE_KEY] = theObject.Value<int>(JalriDexConstants.DATA_TYPE_KEY);
 
-                    retValue["methodReturnValue"] = retObject;
+                    retValue[JalriDexConstants.METHOD_RETURN_VALUE] = retObject;
                     methodReturn.Add(retValue);
-                    rootObject["methodName"] = "sendObject";
-                    rootObject["methodReturn"] = methodReturn;
+                    rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_SEND_OBJECT;
+                    rootObject[JalriDexConstants.METHOD_RETURN] = methodReturn;
 
                     //Put my device information
-                    rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                    rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                     //Send the result
                     this.transactionServer.SendData(rootObject);
@@ -455,13 +455,13 @@ namespace com.welvinor.taltalix.core.Services
                 {
                     //Extract and convert the json object so we can figure out what type it is.
                     JToken token = methodArguments.First;
-                    JObject object1 = token.Value<JObject>("methodArgumentValue");
+                    JObject object1 = token.Value<JObject>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     //Let the service know that we received the object
                     this.replicationEngine.didReceivePrepareToReceive(object1);
 
                     //Notify the originator that we have completed the method and we are done
-                    SendVoidResponseFromMethodCall("transferManifest");
+                    SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_TRANSFER_MANIFEST);
                 }
                 catch (Exception e)
                 {
@@ -481,7 +481,7 @@ namespace com.welvinor.taltalix.core.Services
                 try
                 {
                     //Notify the originator that we have completed the method and we are done
-                    this.SendVoidResponseFromMethodCall("cancelPicturePairing");
+                    this.SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_CANCEL_PICTURE_PAIRING);
                 }
                 catch (Exception e)
                 {
@@ -504,7 +504,7 @@ namespace com.welvinor.taltalix.core.Services
                     int intValue = 0;
 
                     JToken token = methodArguments.First;
-                    intValue = token.Value<int>("methodArgumentValue");
+                    intValue = token.Value<int>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     TaltalixPicturePairManager pairManager = TaltalixPicturePairManager.Instance;
                     pairManager.actualPictureIndex = (int)intValue;
@@ -513,7 +513,7 @@ namespace com.welvinor.taltalix.core.Services
                     this.replicationEngine.receivedCompletePicturePairing();
 
                     //Notify the caller that the requester has completed the call
-                    this.SendVoidResponseFromMethodCall("completePicturePairing");
+                    this.SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_COMPLETE_PICTURE_PAIRING);
                 }
                 catch (Exception e)
                 {
@@ -541,16 +541,16 @@ namespace com.welvinor.taltalix.core.Services
                     TaltalixPeerDevice peerDevice = null;
 
                     JToken token = methodArguments.First;
-                    expectedPictureIndex = token.Value<int>("methodArgumentValue");
+                    expectedPictureIndex = token.Value<int>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     //Now extract the device information
                     if (null != sender)
                     {
                         peerDevice = new TaltalixPeerDevice();
-                        peerDevice.ipAddress = sender.Value<string>("ipAddress");
-                        peerDevice.manufacture = sender.Value<string>("manufacture");
-                        peerDevice.model = sender.Value<string>("model");
-                        peerDevice.uuid = sender.Value<string>("uuid");
+                        peerDevice.ipAddress = sender.Value<string>(JalriDexConstants.DEVICE_KEY_IP_ADDRESS);
+                        peerDevice.manufacture = sender.Value<string>(JalriDexConstants.DEVICE_KEY_MANUFACTURE);
+                        peerDevice.model = sender.Value<string>(JalriDexConstants.DEVICE_KEY_MODEL);
+                        peerDevice.uuid = sender.Value<string>(JalriDexConstants.DEVICE_KEY_UUID);
 
                         deviceGroupName = peerDevice.getGroupName();
                         deviceDeviceID = peerDevice.uuid;
@@ -572,7 +572,7 @@ namespace com.welvinor.taltalix.core.Services
                         this.connectedDevices.Add(peerDevice);
 
                     //Notify the originator that we have completed the method and we are done
-                    this.SendVoidResponseFromMethodCall("startPicturePairing");
+                    this.SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_START_PICTURE_PAIRING);
 
                     //Stop Broadcasting
                     broadcastServer.Stop();
@@ -592,14 +592,14 @@ namespace com.welvinor.taltalix.core.Services
                 JObject rootObject = new JObject();
                 JArray methodReturn = new JArray();
                 JObject retValue = new JObject();
-                retValue["methodReturnType"] = "VOID";
-                retValue["methodReturnValue"] = "VOID";
+                retValue[JalriDexConstants.METHOD_RETURN_TYPE] = JalriDexConstants.METHOD_RETURN_TYPE_VOID;
+                retValue[JalriDexConstants.METHOD_RETURN_VALUE] = JalriDexConstants.METHOD_RETURN_TYPE_VOID;
                 methodReturn.Add(retValue);
-                rootObject["methodName"] = methodName;
-                rootObject["methodReturn"] = methodReturn;
+                rootObject[JalriDexConstants.METHOD_NAME] = methodName;
+                rootObject[JalriDexConstants.METHOD_RETURN] = methodReturn;
 
                 //Put my device information
-                rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                 //Send the result
                 this.transactionServer.SendData(rootObject);
@@ -612,7 +612,7 @@ namespace com.welvinor.taltalix.core.Services
 
         private string GetBooleanString(bool b)
         {
-            string booleanValue = ((b == true) ? "TRUE" : "FALSE");
+            string booleanValue = ((b == true) ? JalriDexConstants.PRIMATIVE_TYPE_BOOLEAN_TRUE : JalriDexConstants.PRIMATIVE_TYPE_BOOLEAN_FALSE);
 
             return booleanValue;
         }
@@ -626,15 +626,15 @@ namespace com.welvinor.taltalix.core.Services
                 //Create our Device JSON here so we can attach it to any outbound messages
                 TaltalixPeerDevice me = getMyDevice();
                 JObject jsonDevice = new JObject();
-                jsonDevice["ipAddress"] = getMyIpAddress();
-                jsonDevice["manufacture"] = me.manufacture;
-                jsonDevice["model"] = me.model;
-                jsonDevice["deviceID"] = me.imei;
-                jsonDevice["uuid"] = me.uuid;
-                jsonDevice["os"] = me.os;
-                jsonDevice["os.version"] = me.osVerison;
-                jsonDevice["appplicationDomain"] = me.applicationDomain;
-                jsonDevice["AllJoynSupported"] = me.alljoynSupported;
+                jsonDevice[JalriDexConstants.DEVICE_KEY_IP_ADDRESS] = getMyIpAddress();
+                jsonDevice[JalriDexConstants.DEVICE_KEY_MANUFACTURE] = me.manufacture;
+                jsonDevice[JalriDexConstants.DEVICE_KEY_MODEL] = me.model;
+                jsonDevice[JalriDexConstants.DEVICE_KEY_IMEI] = me.imei;
+                jsonDevice[JalriDexConstants.DEVICE_KEY_UUID] = me.uuid;
+                jsonDevice[JalriDexConstants.DEVICE_KEY_OS] = me.os;
+                jsonDevice[JalriDexConstants.DEVICE_KEY_OS_VERSION] = me.osVerison;
+                jsonDevice[JalriDexConstants.DEVICE_KEY_APPLICATION_DOMAIN] = me.applicationDomain;
+                jsonDevice[JalriDexConstants.DEVICE_KEY_ALLJOYN_SUPPORTED] = me.alljoynSupported;
 
                 deviceObject = jsonDevice;
             }
@@ -692,11 +692,11 @@ namespace com.welvinor.taltalix.core.Services
                 JObject rootObject = new JObject();
                 JArray methodArguments = new JArray();
 
-                rootObject["methodName"] = "cancelTransfer";
-                rootObject["methodArguments"] = methodArguments;
+                rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_CANCEL_TRANSFER;
+                rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
 
                 //Put my device information
-                rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                 //Send data
                 this.transactionServer.SendData(rootObject);
@@ -715,15 +715,15 @@ namespace com.welvinor.taltalix.core.Services
                 JArray methodArguments = new JArray();
 
                 JObject scrString = new JObject();
-                scrString["methodArgumentType"] = "INTEGER";
-                scrString["methodArgumentValue"] = (int)screenId;
+                scrString[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_INTEGER;
+                scrString[JalriDexConstants.METHOD_ARGUMENT_VALUE] = (int)screenId;
                 methodArguments.Add(scrString);
 
-                rootObject["methodName"] = "ShowScreen";
-                rootObject["methodArguments"] = methodArguments;
+                rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_SHOW_SCREEN;
+                rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
 
                 //Put my device information
-                rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                 //Send data
                 this.transactionServer.SendData(rootObject);
@@ -746,15 +746,15 @@ namespace com.welvinor.taltalix.core.Services
                 JObject localdefinitions = TaltalixClassDefinitions.Instance.supportedLocalDefinitionsToJSONObject();
 
                 JObject scrJson = new JObject();
-                scrJson["methodArgumentType"] = "JSON_OBJECT";
-                scrJson["methodArgumentValue"] = localdefinitions;
+                scrJson[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_JSON_OBJECT;
+                scrJson[JalriDexConstants.METHOD_ARGUMENT_VALUE] = localdefinitions;
                 methodArguments.Add(scrJson);
 
-                rootObject["methodName"] = "exchangeClassDefinitions";
-                rootObject["methodArguments"] = methodArguments;
+                rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_EXCHANGE_CLASS_DEFINITIONS;
+                rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
 
                 //Put my device information
-                rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                 //Send data
                 this.transactionServer.SendData(rootObject);
@@ -773,11 +773,11 @@ namespace com.welvinor.taltalix.core.Services
                 JObject rootObject = new JObject();
                 JArray methodArguments = new JArray();
 
-                rootObject["methodName"] = "endTransfer";
-                rootObject["methodArguments"] = methodArguments;
+                rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_TRANSFER_COMPLETE;
+                rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
 
                 //Put my device information
-                rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                 //Send data
                 this.transactionServer.SendData(rootObject);
@@ -797,15 +797,15 @@ namespace com.welvinor.taltalix.core.Services
                 JArray methodArguments = new JArray();
 
                 JObject scrJson = new JObject();
-                scrJson["methodArgumentType"] = "STRING";
-                scrJson["methodArgumentValue"] = replicationObject.ToJSON();
+                scrJson[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_STRING;
+                scrJson[JalriDexConstants.METHOD_ARGUMENT_VALUE] = replicationObject.ToJSON();
                 methodArguments.Add(scrJson);
 
-                rootObject["methodName"] = "sendObject";
-                rootObject["methodArguments"] = methodArguments;
+                rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_SEND_OBJECT;
+                rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
 
                 //Put my device information
-                rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                 //Send data
                 this.transactionServer.SendData(rootObject);
@@ -825,15 +825,15 @@ namespace com.welvinor.taltalix.core.Services
                 JArray methodArguments = new JArray();
 
                 JObject messageObject = new JObject();
-                messageObject["methodArgumentType"] = "JSON_OBJECT";
-                messageObject["methodArgumentValue"] = progressSetup.ToJSON();
+                messageObject[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_JSON_OBJECT;
+                messageObject[JalriDexConstants.METHOD_ARGUMENT_VALUE] = progressSetup.ToJSON();
                 methodArguments.Add(messageObject);
 
-                rootObject["methodName"] = "transferManifest";
-                rootObject["methodArguments"] = methodArguments;
+                rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_TRANSFER_MANIFEST;
+                rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
 
                 //Put my device information
-                rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                 //Send data
                 this.transactionServer.SendData(rootObject);
@@ -852,11 +852,11 @@ namespace com.welvinor.taltalix.core.Services
                 JObject rootObject = new JObject();
                 JArray methodArguments = new JArray();
 
-                rootObject["methodName"] = "cancelPicturePairing";
-                rootObject["methodArguments"] = methodArguments;
+                rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_CANCEL_PICTURE_PAIRING;
+                rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
 
                 //Put my device information
-                rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                 //Send data
                 this.transactionServer.SendData(rootObject);
@@ -876,15 +876,15 @@ namespace com.welvinor.taltalix.core.Services
                 JArray methodArguments = new JArray();
 
                 JObject scrString = new JObject();
-                scrString["methodArgumentType"] = "INTEGER";
-                scrString["methodArgumentValue"] = selectedPictureIndex;
+                scrString[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_INTEGER;
+                scrString[JalriDexConstants.METHOD_ARGUMENT_VALUE] = selectedPictureIndex;
                 methodArguments.Add(scrString);
 
-                rootObject["methodName"] = "completePicturePairing";
-                rootObject["methodArguments"] = methodArguments;
+                rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_COMPLETE_PICTURE_PAIRING;
+                rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
 
                 //Put my device information
-                rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                 //Send data
                 this.transactionServer.SendData(rootObject);
@@ -910,15 +910,15 @@ namespace com.welvinor.taltalix.core.Services
 
                     //Add the parameter
                     JObject messageObject = new JObject();
-                    messageObject["methodArgumentType"] = "INTEGER";
-                    messageObject["methodArgumentValue"] = pictureIndex;
+                    messageObject[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_INTEGER;
+                    messageObject[JalriDexConstants.METHOD_ARGUMENT_VALUE] = pictureIndex;
                     methodArguments.Add(messageObject);
 
-                    rootObject["methodName"] = "startPicturePairing";
-                    rootObject["methodArguments"] = methodArguments;
+                    rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_START_PICTURE_PAIRING;
+                    rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
 
                     //Put my device information
-                    rootObject["fromDevice"] = this.GetMyDeviceAsJObject();
+                    rootObject[JalriDexConstants.METHOD_SENDER] = this.GetMyDeviceAsJObject();
 
                     //Open a socket
                     await this.transactionServer.OpenConnection(TaltalixPicturePairManager.Instance.targetPeerDevice);

@@ -10,6 +10,7 @@ using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Linq;
 using com.welvinor.taltalix.core.Objects;
+using JalriDex.com.welvinor.taltalix.core;
 
 namespace com.welvinor.taltalix.core.Services
 {
@@ -96,8 +97,8 @@ namespace com.welvinor.taltalix.core.Services
                         chunk = dataReader.ReadString(BytesRead);
                         sb.Append(chunk);
 
-                        bool hasRead = chunk.EndsWith("\n\r");
-                        bool hasTerminated = chunk.EndsWith("\0");
+                        bool hasRead = chunk.EndsWith(JalriDexConstants.CRLF);
+                        bool hasTerminated = chunk.EndsWith(JalriDexConstants.NULL_TERMINATOR);
                         if (hasRead || hasTerminated) {
                             break;
                         }
@@ -134,7 +135,7 @@ namespace com.welvinor.taltalix.core.Services
                 if (connections.Count > 0)
                 {
                     String jsonString = json.ToString(Newtonsoft.Json.Formatting.None);
-                    string jsonTerminatedString = jsonString + "\n\r\0";
+                    string jsonTerminatedString = jsonString + JalriDexConstants.CRLF + JalriDexConstants.NULL_TERMINATOR;
 
 
                     Debug.WriteLine("Sending: " + jsonTerminatedString);

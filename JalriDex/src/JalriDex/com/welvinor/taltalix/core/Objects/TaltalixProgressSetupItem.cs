@@ -53,7 +53,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
             int retVal = 0;
             try
             {
-                retVal = jsonObject.Value<int>("data.count");
+                retVal = jsonObject.Value<int>(JalriDexConstants.DATA_COUNT_KEY);
             }
             catch (Exception e)
             {
@@ -69,7 +69,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
             long retVal = 0;
             try
             {
-                retVal = jsonObject.Value<long>("data.bytes");
+                retVal = jsonObject.Value<long>(JalriDexConstants.DATA_BYTES_KEY);
             }
             catch (Exception e)
             {

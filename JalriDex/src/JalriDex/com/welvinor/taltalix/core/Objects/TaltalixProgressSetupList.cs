@@ -38,8 +38,8 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
             dataListTransfering = new JArray();
             dataListSkipped = new JArray();
 
-            jsonObject["progress.setup.key.list"] = dataListTransfering;
-            jsonObject["progress.setup.key.skipped.list"] = dataListSkipped;
+            jsonObject[JalriDexConstants.PROGRESS_SETUP_KEY_LIST] = dataListTransfering;
+            jsonObject[JalriDexConstants.PROGRESS_SETUP_KEY_LIST_SKIPPED] = dataListSkipped;
         }
 
         public void AddTransferringItem(string dataName, int dataType, int count)
@@ -47,8 +47,8 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
             JObject newItem = new JObject();
             newItem[TaltalixClassDefinitions.CLASS_DEFINITION_KEY_LABEL] = dataName;
             newItem[TaltalixClassDefinitions.CLASS_DEFINITION_KEY_TYPE] = dataType;
-            newItem["data.count"] = count;
-            newItem["data.bytes"] = 0;
+            newItem[JalriDexConstants.DATA_COUNT_KEY] = count;
+            newItem[JalriDexConstants.DATA_BYTES_KEY] = 0;
 
             dataListTransfering.Add(newItem);
         }
@@ -58,37 +58,37 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
             JObject newItem = new JObject();
             newItem[TaltalixClassDefinitions.CLASS_DEFINITION_KEY_LABEL] = dataName;
             newItem[TaltalixClassDefinitions.CLASS_DEFINITION_KEY_TYPE] = dataType;
-            newItem["data.count"] = count;
-            newItem["data.bytes"] = 0;
+            newItem[JalriDexConstants.DATA_COUNT_KEY] = count;
+            newItem[JalriDexConstants.DATA_BYTES_KEY] = 0;
 
             dataListSkipped.Add(newItem);
         }
 
         public void AddTotalCount(int count)
         {
-            jsonObject["data.count"] = count;
+            jsonObject[JalriDexConstants.DATA_COUNT_KEY] = count;
         }
 
         public void SetTransferType(int type)
         {
-            this.jsonObject["progress.setup.key.transfer.type"] = type;
+            this.jsonObject[JalriDexConstants.PROGRESS_SETUP_KEY_TRANSFER_TYPE] = type;
         }
 
         public int getTotalCount()
         {
-            var dataCount = (Int32)jsonObject.GetValue("data.count");
+            var dataCount = (Int32)jsonObject.GetValue(JalriDexConstants.DATA_COUNT_KEY);
             return dataCount;
         }
 
         public int getTransferType()
         {
-            var transferType = (Int32)jsonObject.GetValue("progress.setup.key.transfer.type");
+            var transferType = (Int32)jsonObject.GetValue(JalriDexConstants.PROGRESS_SETUP_KEY_TRANSFER_TYPE);
             return transferType;
         }
 
         public List<TaltalixProgressSetupItem> getDataList()
         {
-            var dataList = (JArray)jsonObject.GetValue("progress.setup.key.list");
+            var dataList = (JArray)jsonObject.GetValue(JalriDexConstants.PROGRESS_SETUP_KEY_LIST);
 
             IEnumerator<JToken> tokenEnum = dataList.GetEnumerator();
             var items = new List<TaltalixProgressSetupItem>();
@@ -104,7 +104,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
         public Array getSkippedDataList()
         {
-            var skippedArray = System.Linq.Enumerable.ToArray((JArray)jsonObject.GetValue("progress.setup.key.skipped.list"));
+            var skippedArray = System.Linq.Enumerable.ToArray((JArray)jsonObject.GetValue(JalriDexConstants.PROGRESS_SETUP_KEY_LIST_SKIPPED));
             return skippedArray;
         }
 
