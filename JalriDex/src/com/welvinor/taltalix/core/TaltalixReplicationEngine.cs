@@ -57,8 +57,7 @@ namespace com.welvinor.taltalix.core
         }
         internal string getMyDeviceDisplayName()
         {
-            string displayName = myDevice.DisplayName;
-            return displayName;
+            return myDevice.DisplayName;
         }
 
         public TaltalixPeerDevice getMyDevice()

@@ -139,15 +139,15 @@ namespace com.welvinor.taltalix.managers
 						jsonPhoneObject[TaltalixReplicationObject.REPLICATION_KEY_TYPE] 		= TaltalixReplicationObject.REPLICATION_TYPE_NOT_SUPPLIED;
 						jsonPhoneObject[TaltalixReplicationObject.REPLICATION_KEY_VALUE] 	= phoneNum.PhoneNumber;
 						phoneType = "";
-						switch ((int) phoneNum.Kind)
+						switch (phoneNum.Kind)
 						{
-							case (int)PhoneNumberKind.Mobile: 	phoneType = "Mobile";	break;
-							case (int)PhoneNumberKind.Home: 	phoneType = "Home";		break;
-							case (int)PhoneNumberKind.Work: 	phoneType = "Work"; 	break;
-							case (int)PhoneNumberKind.Company: 	phoneType = "Company"; 	break;
-							case (int)PhoneNumberKind.Pager: 	phoneType = "Pager"; 	break;
-							case (int)PhoneNumberKind.HomeFax: 	phoneType = "HomeFax"; 	break;
-							case (int)PhoneNumberKind.WorkFax: 	phoneType = "WorkFax"; 	break;
+							case PhoneNumberKind.Mobile: 	phoneType = "Mobile";	break;
+							case PhoneNumberKind.Home: 	phoneType = "Home";		break;
+							case PhoneNumberKind.Work: 	phoneType = "Work"; 	break;
+							case PhoneNumberKind.Company: 	phoneType = "Company"; 	break;
+							case PhoneNumberKind.Pager: 	phoneType = "Pager"; 	break;
+							case PhoneNumberKind.HomeFax: 	phoneType = "HomeFax"; 	break;
+							case PhoneNumberKind.WorkFax: 	phoneType = "WorkFax"; 	break;
 							default: 							phoneType = ""; 		break;
 						}
 						jsonPhoneObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 	= phoneType;
@@ -164,11 +164,11 @@ namespace com.welvinor.taltalix.managers
 					    jsonEmailObject[TaltalixReplicationObject.REPLICATION_KEY_TYPE] 		= TaltalixReplicationObject.REPLICATION_TYPE_NOT_SUPPLIED;
 					    jsonEmailObject[TaltalixReplicationObject.REPLICATION_KEY_VALUE] 	= emailAdd.EmailAddress;
 						phoneType = "";
-						switch ((int) emailAdd.Kind)
+						switch (emailAdd.Kind)
 						{
-							case (int)EmailAddressKind.Personal: 	phoneType = "Personal";	break;
-							case (int)EmailAddressKind.Work: 		phoneType = "Work"; 	break;
-							case (int)EmailAddressKind.Other: 		phoneType = "Other"; 	break;
+							case EmailAddressKind.Personal: 	phoneType = "Personal";	break;
+							case EmailAddressKind.Work: 		phoneType = "Work"; 	break;
+							case EmailAddressKind.Other: 		phoneType = "Other"; 	break;
 							default: 								phoneType = ""; 		break;
 						}
 					    jsonEmailObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 	= phoneType;
@@ -203,11 +203,11 @@ namespace com.welvinor.taltalix.managers
 						jsonPostalAddressObject = new JObject();
 						jsonPostalAddressObject[TaltalixReplicationObject.REPLICATION_KEY_TYPE] 		= TaltalixReplicationObject.REPLICATION_TYPE_NOT_SUPPLIED;
 						phoneType = "";
-						switch ((int) contactAddress.Kind)
+						switch (contactAddress.Kind)
 						{
-							case (int)AddressKind.Home: 	phoneType = "Home";	break;
-							case (int)AddressKind.Work: 	phoneType = "Work"; 	break;
-							case (int)AddressKind.Other: 	phoneType = "Other"; 	break;
+							case AddressKind.Home: 	phoneType = "Home";	break;
+							case AddressKind.Work: 	phoneType = "Work"; 	break;
+							case AddressKind.Other: 	phoneType = "Other"; 	break;
 							default: 								phoneType = ""; 		break;
 						}
 						jsonPostalAddressObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 	= phoneType;
@@ -317,8 +317,7 @@ namespace com.welvinor.taltalix.managers
 							
 								myImage.SaveJpeg(ms, myImage.PixelWidth, myImage.PixelHeight, 0, 100);
 								Byte[] imageBytes = ms.ToArray();
-								string xnew1 = System.Convert.ToBase64String(imageBytes);
-								jsonData[TaltalixContactObject.CONTACT_KEY_AVATAR_ICON] = xnew1;
+								jsonData[TaltalixContactObject.CONTACT_KEY_AVATAR_ICON] = System.Convert.ToBase64String(imageBytes);
 
 								imageBytes = null;
 
@@ -366,9 +365,7 @@ namespace com.welvinor.taltalix.managers
 		
 		private void SendContactObject()
 		{
-			TaltalixContactObject jsonReplication = new TaltalixContactObject(jsonData);
-
-			TaltalixReplicationClient.Instance.SendObject(jsonReplication);
+			TaltalixReplicationClient.Instance.SendObject(new TaltalixContactObject(jsonData));
 		}
 		
 		public override void CancelTransfer ()
@@ -578,8 +575,7 @@ namespace com.welvinor.taltalix.managers
 							{
 								while (cursor < iconData.Length) 
 								{
-									uint writeCount = await stream.WriteAsync(iconData.AsBuffer()) + cursor;
-									cursor = writeCount;
+									cursor += await stream.WriteAsync(iconData.AsBuffer());
 								}
 							}
 						}
@@ -600,13 +596,9 @@ namespace com.welvinor.taltalix.managers
 		
 		private void SaveCompany(IDictionary<string, object> props, TaltalixContactObject contactObject, StoredContact phoneContact)
 		{
-			string company = contactObject.getCompanyName();
-			string job = contactObject.getJobTitle();
-			string office = contactObject.getOfficeLocation();
-			
-			props[KnownContactProperties.CompanyName] = company;
-			props[KnownContactProperties.JobTitle] = job;
-			props[KnownContactProperties.OfficeLocation] = office;
+			props[KnownContactProperties.CompanyName] = contactObject.getCompanyName();
+			props[KnownContactProperties.JobTitle] = contactObject.getJobTitle();
+			props[KnownContactProperties.OfficeLocation] = contactObject.getOfficeLocation();
 		}
 		
 		private void SavePostalAddresses(IDictionary<string, object> props, TaltalixContactObject contactObject, StoredContact phoneContact)

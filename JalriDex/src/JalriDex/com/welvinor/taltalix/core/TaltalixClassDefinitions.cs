@@ -206,7 +206,7 @@ namespace JalriDex.com.welvinor.taltalix.core
                 reset();
 
                 Debug.WriteLine(TAG, "loadRemoteDefinitions() jsonPayload:" + remoteDefinitions);
-                mRemoteDeviceDefinition = (JObject)remoteDefinitions.Value<JObject>(CLASS_DEFINITION_KEY_DEVICE_INFO);
+                mRemoteDeviceDefinition = remoteDefinitions.Value<JObject>(CLASS_DEFINITION_KEY_DEVICE_INFO);
 
                 if (null != this.mRemoteDeviceDefinition)
                 {
@@ -383,34 +383,22 @@ namespace JalriDex.com.welvinor.taltalix.core
 
         public TaltalixClassDefinitionObject supportedLightDataClassDefinitionForIndex(int index)
         {
-            JToken definition = supportedLightDefinitions[index];
-            TaltalixClassDefinitionObject result = new TaltalixClassDefinitionObject(definition);
-
-            return (result);
+            return new TaltalixClassDefinitionObject(supportedLightDefinitions[index]);
         }
 
         public TaltalixClassDefinitionObject unsupportedLightDataClassDefinitionForIndex(int index)
         {
-            JToken definition = unsupportedLightDefinitions[index];
-            TaltalixClassDefinitionObject result = new TaltalixClassDefinitionObject(definition);
-
-            return (result);
+            return new TaltalixClassDefinitionObject(unsupportedLightDefinitions[index]);
         }
 
         public TaltalixClassDefinitionObject supportedHeavyDataClassDefinitionForIndex(int index)
         {
-            JToken definition = supportedHeavyDefinitions[index];
-            TaltalixClassDefinitionObject result = new TaltalixClassDefinitionObject(definition);
-
-            return (result);
+            return new TaltalixClassDefinitionObject(supportedHeavyDefinitions[index]);
         }
 
         public TaltalixClassDefinitionObject unsupportedHeavyDataClassDefinitionForIndex(int index)
         {
-            JToken definition = unsupportedHeavyDefinitions[index];
-            TaltalixClassDefinitionObject result = new TaltalixClassDefinitionObject(definition);
-
-            return (result);
+            return new TaltalixClassDefinitionObject(unsupportedHeavyDefinitions[index]);
         }
 
         /**

@@ -162,8 +162,7 @@ namespace com.welvinor.taltalix.core.Services
             jsonObj[JalriDexConstants.DEVICE_KEY_APPLICATION_DOMAIN] = me.applicationDomain;
             jsonObj[JalriDexConstants.DEVICE_KEY_ALLJOYN_SUPPORTED] = me.alljoynSupported;
             jsonObj[JalriDexConstants.DEVICE_KEY_TIMESTAMP] = "55";
-            String theMessage = jsonObj.ToString() + "\r\n";
-            return theMessage;
+            return jsonObj.ToString() + "\r\n";
         }
 
         String GetBroadcastAddress()

@@ -68,8 +68,7 @@ namespace com.welvinor.taltalix.core.Services
                   (item.IPInformation.NetworkAdapter.IanaInterfaceType == 71 /* Wi-Fi */ ||
                    item.IPInformation.NetworkAdapter.IanaInterfaceType == 6  /* Ethernet */))
                 {
-                    string displayName = item.DisplayName;
-                    names.Add(displayName);
+                    names.Add(item.DisplayName);
                 }
             }
 
@@ -350,7 +349,7 @@ namespace com.welvinor.taltalix.core.Services
 
                     //Send the result
                     this.transactionServer.SendData(rootObject);
-                    Task task = Task.Run(async () =>
+                    Task.Run(async () =>
                     {
                         await Task.Delay(5000);
                         broadcastServer.Stop();
@@ -507,7 +506,7 @@ namespace com.welvinor.taltalix.core.Services
                     intValue = token.Value<int>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     TaltalixPicturePairManager pairManager = TaltalixPicturePairManager.Instance;
-                    pairManager.actualPictureIndex = (int)intValue;
+                    pairManager.actualPictureIndex = intValue;
 
                     //Notify the caller
                     this.replicationEngine.receivedCompletePicturePairing();
@@ -560,7 +559,7 @@ namespace com.welvinor.taltalix.core.Services
                     TaltalixPicturePairManager pairManager = TaltalixPicturePairManager.Instance;
 
                     pairManager.peerAdvertisedName = deviceGroupName;
-                    pairManager.expectedPictureIndex = (int)expectedPictureIndex;
+                    pairManager.expectedPictureIndex = expectedPictureIndex;
                     pairManager.targetDeviceID = deviceDeviceID;
                     pairManager.targetPeerDevice = peerDevice;
 
@@ -612,9 +611,7 @@ namespace com.welvinor.taltalix.core.Services
 
         private string GetBooleanString(bool b)
         {
-            string booleanValue = ((b == true) ? JalriDexConstants.PRIMATIVE_TYPE_BOOLEAN_TRUE : JalriDexConstants.PRIMATIVE_TYPE_BOOLEAN_FALSE);
-
-            return booleanValue;
+            return b ? JalriDexConstants.PRIMATIVE_TYPE_BOOLEAN_TRUE : JalriDexConstants.PRIMATIVE_TYPE_BOOLEAN_FALSE;
         }
 
         private JObject GetMyDeviceAsJObject()
@@ -897,7 +894,7 @@ namespace com.welvinor.taltalix.core.Services
 
         public void SendStartPicturePairing()
         {
-            Task task = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 try
                 {

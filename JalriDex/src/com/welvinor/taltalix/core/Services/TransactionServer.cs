@@ -142,7 +142,7 @@ namespace com.welvinor.taltalix.core.Services
                     StreamSocket socket = connections.Last<StreamSocket>();
                     DataWriter dataWriter = new DataWriter(socket.OutputStream);
                     dataWriter.WriteString(jsonTerminatedString);
-                    uint data = await dataWriter.StoreAsync();
+                    await dataWriter.StoreAsync();
                     await dataWriter.FlushAsync();
                     dataWriter.DetachStream();
                 }

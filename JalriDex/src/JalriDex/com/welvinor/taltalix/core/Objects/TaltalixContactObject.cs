@@ -220,14 +220,12 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
         public JArray getEmailAddresses()
         {
-            var emailArray = (JArray) jsonObject.GetValue(CONTACT_KEY_EMAIL);
-            return emailArray;
+            return (JArray) jsonObject.GetValue(CONTACT_KEY_EMAIL);
         }
 
         public JArray getPhoneNumbers()
         {
-            var phoneArray = (JArray) jsonObject.GetValue(CONTACT_KEY_PHONE);
-            return phoneArray;
+            return (JArray) jsonObject.GetValue(CONTACT_KEY_PHONE);
         }
 
         public string getBirthday()
@@ -268,8 +266,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
         public JArray getPostalAddresses()
         {
-            var postalAddressArray = (JArray) jsonObject.GetValue(CONTACT_KEY_POSTAL_ADDRESS);
-            return postalAddressArray;
+            return (JArray) jsonObject.GetValue(CONTACT_KEY_POSTAL_ADDRESS);
         }
 
         public string getCompanyName()
@@ -278,8 +275,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
             var companyArray = (JArray) jsonObject.GetValue(CONTACT_KEY_COMPANY);
             if (companyArray != null && companyArray.Count > 0)
             {
-                var object0 = companyArray[0];
-                var companyObject = object0.Value<JObject>(REPLICATION_KEY_VALUE);
+                var companyObject = companyArray[0].Value<JObject>(REPLICATION_KEY_VALUE);
                 value = companyObject.Value<String>(CONTACT_KEY_ORGANIZATION);
             }
             return value;
@@ -292,8 +288,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
             if (companyArray != null && companyArray.Count > 0)
             {
-                var object0 = companyArray[0];
-                var companyObject = object0.Value<JObject>(REPLICATION_KEY_VALUE);
+                var companyObject = companyArray[0].Value<JObject>(REPLICATION_KEY_VALUE);
                 value = companyObject.Value<String>(CONTACT_KEY_JOB_TITLE);
             }
 
@@ -301,14 +296,12 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
         }
             public string getUniqueID()
             {
-                var uniqueID = (String)jsonObject.GetValue(CONTACT_KEY_UNIQUE_ID);
-                return uniqueID;
+                return (String)jsonObject.GetValue(CONTACT_KEY_UNIQUE_ID);
             }
 
             public string getSourceID()
             {
-                var uniqueID = (String)jsonObject.GetValue(CONTACT_KEY_SOURCE_ID);
-                return uniqueID;
+                return (String)jsonObject.GetValue(CONTACT_KEY_SOURCE_ID);
             }
 
             public byte[] getAvatarIcon()
@@ -326,8 +319,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
             public JArray getWebsites()
             {
-                var websiteArray = (JArray)jsonObject.GetValue(CONTACT_KEY_WEBURL);
-                return websiteArray;
+                return (JArray)jsonObject.GetValue(CONTACT_KEY_WEBURL);
             }
 
 
@@ -338,8 +330,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
                 if (companyArray != null && companyArray.Count > 0)
                 {
-                    var object0 = companyArray[0];
-                    JObject companyObject = object0.Value<JObject>(REPLICATION_KEY_VALUE);
+                    JObject companyObject = companyArray[0].Value<JObject>(REPLICATION_KEY_VALUE);
                     value = companyObject.Value<String>(CONTACT_KEY_WINDOWS_PHONE_ONLY_OFFICE_LOCATION);
                 }
 
@@ -349,20 +340,17 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
             internal JArray getNotes()
             {
-                var notesArray = (JArray)jsonObject.GetValue(CONTACT_KEY_NOTE);
-                return notesArray;
+                return (JArray)jsonObject.GetValue(CONTACT_KEY_NOTE);
             }
 
             internal JArray getRelations()
             {
-                var relationsArray = (JArray)jsonObject.GetValue(CONTACT_KEY_RELATED_NAMES);
-                return relationsArray;
+                return (JArray)jsonObject.GetValue(CONTACT_KEY_RELATED_NAMES);
             }
 
             internal JArray getChildren()
             {
-                var childrenArray = (JArray)jsonObject.GetValue(CONTACT_KEY_CHILDREN);
-                return childrenArray;
+                return (JArray)jsonObject.GetValue(CONTACT_KEY_CHILDREN);
             }
 
         #endregion

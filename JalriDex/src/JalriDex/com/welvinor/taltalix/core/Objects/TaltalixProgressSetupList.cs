@@ -76,14 +76,12 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
         public int getTotalCount()
         {
-            var dataCount = (Int32)jsonObject.GetValue(JalriDexConstants.DATA_COUNT_KEY);
-            return dataCount;
+            return (Int32)jsonObject.GetValue(JalriDexConstants.DATA_COUNT_KEY);
         }
 
         public int getTransferType()
         {
-            var transferType = (Int32)jsonObject.GetValue(JalriDexConstants.PROGRESS_SETUP_KEY_TRANSFER_TYPE);
-            return transferType;
+            return (Int32)jsonObject.GetValue(JalriDexConstants.PROGRESS_SETUP_KEY_TRANSFER_TYPE);
         }
 
         public List<TaltalixProgressSetupItem> getDataList()
@@ -104,8 +102,7 @@ namespace JalriDex.com.welvinor.taltalix.core.Objects
 
         public Array getSkippedDataList()
         {
-            var skippedArray = System.Linq.Enumerable.ToArray((JArray)jsonObject.GetValue(JalriDexConstants.PROGRESS_SETUP_KEY_LIST_SKIPPED));
-            return skippedArray;
+            return System.Linq.Enumerable.ToArray((JArray)jsonObject.GetValue(JalriDexConstants.PROGRESS_SETUP_KEY_LIST_SKIPPED));
         }
 
         public override string ToString()
