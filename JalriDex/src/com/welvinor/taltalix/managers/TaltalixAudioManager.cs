@@ -56,9 +56,9 @@ namespace com.welvinor.taltalix.managers
         {
             if (obj.ClassType() == this.ClassType)
             {
-                var audioAppObject = (TaltalixAudioObject)obj;
+                var audioObject = (TaltalixAudioObject)obj;
 
-                SaveAudio(audioAppObject);
+                SaveAudio(audioObject);
                 this.count++;
                 Debug.WriteLine(TAG + "Received Audio count is: " + this.count);
                 this.NotifyPropertyChanged("DisplayString");
@@ -69,8 +69,8 @@ namespace com.welvinor.taltalix.managers
         /// <summary>
         /// To Save Audio Info
         /// </summary>
-        /// <param name="appObject"></param>
-        private void SaveAudio(TaltalixAudioObject appObject)
+        /// <param name="audioObject"></param>
+        private void SaveAudio(TaltalixAudioObject audioObject)
         {
             throw new System.NotImplementedException();
         }

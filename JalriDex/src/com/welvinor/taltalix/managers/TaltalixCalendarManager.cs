@@ -69,8 +69,8 @@ namespace com.welvinor.taltalix.managers
         /// <summary>
         /// Save Calendar
         /// </summary>
-        /// <param name="callObject"></param>
-        private void SaveCalendar(TaltalixCalendarObject callObject)
+        /// <param name="calendarObject"></param>
+        private void SaveCalendar(TaltalixCalendarObject calendarObject)
         {
             throw new System.NotImplementedException();
         }

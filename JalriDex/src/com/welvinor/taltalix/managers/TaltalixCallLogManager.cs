@@ -69,8 +69,8 @@ namespace com.welvinor.taltalix.managers
         /// <summary>
         /// To save CallLog
         /// </summary>
-        /// <param name="appObject"></param>
-        private void SaveCallLog(TaltalixCallLogObject appObject)
+        /// <param name="callLogObject"></param>
+        private void SaveCallLog(TaltalixCallLogObject callLogObject)
         {
             throw new System.NotImplementedException();
         }

@@ -75,7 +75,7 @@ namespace com.welvinor.taltalix.managers
 			contactsSendEnumerator = contactsReadEnumerator.GetEnumerator();
 			test = new object();
 			
-			AvatarCreatedEvent += new MyEventHandler(AvatarCreated);
+			AvatarCreatedEvent += new AvatarCreatedEventHandler(AvatarCreated);
 			
 			SendNextContact();
 		}
@@ -132,25 +132,25 @@ namespace com.welvinor.taltalix.managers
 					JArray jsonPhone = new JArray();
 					JObject jsonPhoneObject = null;
 					IEnumerable<ContactPhoneNumber> phoneNumbers = contact.PhoneNumbers;
-					string phoneType = "";
+					string label = "";
 					foreach (ContactPhoneNumber phoneNum in phoneNumbers)
 					{
 						jsonPhoneObject = new JObject();
 						jsonPhoneObject[TaltalixReplicationObject.REPLICATION_KEY_TYPE] 		= TaltalixReplicationObject.REPLICATION_TYPE_NOT_SUPPLIED;
 						jsonPhoneObject[TaltalixReplicationObject.REPLICATION_KEY_VALUE] 	= phoneNum.PhoneNumber;
-						phoneType = "";
+						label = "";
 						switch (phoneNum.Kind)
 						{
-							case PhoneNumberKind.Mobile: 	phoneType = "Mobile";	break;
-							case PhoneNumberKind.Home: 	phoneType = "Home";		break;
-							case PhoneNumberKind.Work: 	phoneType = "Work"; 	break;
-							case PhoneNumberKind.Company: 	phoneType = "Company"; 	break;
-							case PhoneNumberKind.Pager: 	phoneType = "Pager"; 	break;
-							case PhoneNumberKind.HomeFax: 	phoneType = "HomeFax"; 	break;
-							case PhoneNumberKind.WorkFax: 	phoneType = "WorkFax"; 	break;
-							default: 							phoneType = ""; 		break;
+							case PhoneNumberKind.Mobile: 	label = "Mobile";	break;
+							case PhoneNumberKind.Home: 	label = "Home";		break;
+							case PhoneNumberKind.Work: 	label = "Work"; 	break;
+							case PhoneNumberKind.Company: 	label = "Company"; 	break;
+							case PhoneNumberKind.Pager: 	label = "Pager"; 	break;
+							case PhoneNumberKind.HomeFax: 	label = "HomeFax"; 	break;
+							case PhoneNumberKind.WorkFax: 	label = "WorkFax"; 	break;
+							default: 							label = ""; 		break;
 						}
-						jsonPhoneObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 	= phoneType;
+						jsonPhoneObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 	= label;
 						jsonPhone.Add(jsonPhoneObject);
 					}
 					jsonData[TaltalixContactObject.CONTACT_KEY_PHONE] = jsonPhone;
@@ -163,15 +163,15 @@ namespace com.welvinor.taltalix.managers
 					    jsonEmailObject = new JObject();
 					    jsonEmailObject[TaltalixReplicationObject.REPLICATION_KEY_TYPE] 		= TaltalixReplicationObject.REPLICATION_TYPE_NOT_SUPPLIED;
 					    jsonEmailObject[TaltalixReplicationObject.REPLICATION_KEY_VALUE] 	= emailAdd.EmailAddress;
-						phoneType = "";
+						label = "";
 						switch (emailAdd.Kind)
 						{
-							case EmailAddressKind.Personal: 	phoneType = "Personal";	break;
-							case EmailAddressKind.Work: 		phoneType = "Work"; 	break;
-							case EmailAddressKind.Other: 		phoneType = "Other"; 	break;
-							default: 								phoneType = ""; 		break;
+							case EmailAddressKind.Personal: 	label = "Personal";	break;
+							case EmailAddressKind.Work: 		label = "Work"; 	break;
+							case EmailAddressKind.Other: 		label = "Other"; 	break;
+							default: 								label = ""; 		break;
 						}
-					    jsonEmailObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 	= phoneType;
+					    jsonEmailObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 	= label;
 					    jsonEmail.Add(jsonEmailObject);
 				    }
 					jsonData[TaltalixContactObject.CONTACT_KEY_EMAIL] = jsonEmail;
@@ -202,15 +202,15 @@ namespace com.welvinor.taltalix.managers
 				    {
 						jsonPostalAddressObject = new JObject();
 						jsonPostalAddressObject[TaltalixReplicationObject.REPLICATION_KEY_TYPE] 		= TaltalixReplicationObject.REPLICATION_TYPE_NOT_SUPPLIED;
-						phoneType = "";
+						label = "";
 						switch (contactAddress.Kind)
 						{
-							case AddressKind.Home: 	phoneType = "Home";	break;
-							case AddressKind.Work: 	phoneType = "Work"; 	break;
-							case AddressKind.Other: 	phoneType = "Other"; 	break;
-							default: 								phoneType = ""; 		break;
+							case AddressKind.Home: 	label = "Home";	break;
+							case AddressKind.Work: 	label = "Work"; 	break;
+							case AddressKind.Other: 	label = "Other"; 	break;
+							default: 								label = ""; 		break;
 						}
-						jsonPostalAddressObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 	= phoneType;
+						jsonPostalAddressObject[TaltalixReplicationObject.REPLICATION_KEY_LABEL] 	= label;
 
 						CivicAddress address = contactAddress.PhysicalAddress;
 
@@ -731,8 +731,8 @@ namespace com.welvinor.taltalix.managers
 			props[KnownContactProperties.AdditionalName] = contactObject.getMiddleName();		
 		}
 		
-		public delegate void MyEventHandler(object source, AvatarCreatedEventArgs e);
-		public event MyEventHandler AvatarCreatedEvent;
+		public delegate void AvatarCreatedEventHandler(object source, AvatarCreatedEventArgs e);
+		public event AvatarCreatedEventHandler AvatarCreatedEvent;
 
 		public override int ClassType {
 			get {

@@ -52,7 +52,7 @@ namespace com.welvinor.taltalix.core.Objects
                 }
                 else
                 {
-                    hostName = manufacture + "_" + model + "_" + uuid; ;
+                    hostName = manufacture + "_" + model + "_" + uuid;
                 }
                 
                 return hostName.Replace(" ", "_");

@@ -303,7 +303,7 @@ namespace com.welvinor.taltalix.core.Services
                     int screenId = 0;
 
                     JToken token = methodArguments.First;
-                    screenId = token.Value<int>(JalriDexConstants.METHOD_ARGUMENT_VALUE); ;
+                    screenId = token.Value<int>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     //Notify the caller
                     this.replicationEngine.didReceiveShowScreen(screenId);
@@ -325,21 +325,21 @@ namespace com.welvinor.taltalix.core.Services
                 try
                 {
                     //Extract the entire argument list
-                    JObject object1 = null;
-                    JObject object2 = null;
+                    JObject remoteDefinitions = null;
+                    JObject localDefinitions = null;
 
                     //Get the object associated with this argument
                     JToken token = methodArguments.First;
-                    object1 = token.Value<JObject>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
+                    remoteDefinitions = token.Value<JObject>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     //Let the service know that we received the object
-                    object2 = this.replicationEngine.didReceiveExchangeClassDefinitions(object1, TaltalixClassDefinitions.EClassDefintionConfiguration.eClassDefinitionConfigurationAsReceiver);
+                    localDefinitions = this.replicationEngine.didReceiveExchangeClassDefinitions(remoteDefinitions, TaltalixClassDefinitions.EClassDefintionConfiguration.eClassDefinitionConfigurationAsReceiver);
 
                     JObject rootObject = new JObject();
                     JArray methodReturn = new JArray();
                     JObject retValue = new JObject();
                     retValue[JalriDexConstants.METHOD_RETURN_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_STRING;
-                    retValue[JalriDexConstants.METHOD_RETURN_VALUE] = object2;
+                    retValue[JalriDexConstants.METHOD_RETURN_VALUE] = localDefinitions;
                     methodReturn.Add(retValue);
                     rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_EXCHANGE_CLASS_DEFINITIONS;
                     rootObject[JalriDexConstants.METHOD_RETURN] = methodReturn;
@@ -363,12 +363,12 @@ namespace com.welvinor.taltalix.core.Services
             else
             {
                 //extract the returned object and notify the service
-                JObject object1 = null;
+                JObject remoteDefinitions = null;
                 JToken token = methodReturnValues.First;
-                object1 = token.Value<JObject>(JalriDexConstants.METHOD_RETURN_VALUE);
+                remoteDefinitions = token.Value<JObject>(JalriDexConstants.METHOD_RETURN_VALUE);
 
                 //Let the service know that we received the object
-                this.replicationEngine.didReceiveExchangeClassDefinitions(object1, TaltalixClassDefinitions.EClassDefintionConfiguration.eClassDefinitionConfigurationAsSender);
+                this.replicationEngine.didReceiveExchangeClassDefinitions(remoteDefinitions, TaltalixClassDefinitions.EClassDefintionConfiguration.eClassDefinitionConfigurationAsSender);
 
             }
         }
@@ -454,10 +454,10 @@ namespace com.welvinor.taltalix.core.Services
                 {
                     //Extract and convert the json object so we can figure out what type it is.
                     JToken token = methodArguments.First;
-                    JObject object1 = token.Value<JObject>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
+                    JObject progressSetup = token.Value<JObject>(JalriDexConstants.METHOD_ARGUMENT_VALUE);
 
                     //Let the service know that we received the object
-                    this.replicationEngine.didReceivePrepareToReceive(object1);
+                    this.replicationEngine.didReceivePrepareToReceive(progressSetup);
 
                     //Notify the originator that we have completed the method and we are done
                     SendVoidResponseFromMethodCall(JalriDexConstants.METHOD_NAME_TRANSFER_MANIFEST);
@@ -711,10 +711,10 @@ namespace com.welvinor.taltalix.core.Services
                 JObject rootObject = new JObject();
                 JArray methodArguments = new JArray();
 
-                JObject scrString = new JObject();
-                scrString[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_INTEGER;
-                scrString[JalriDexConstants.METHOD_ARGUMENT_VALUE] = (int)screenId;
-                methodArguments.Add(scrString);
+                JObject argument = new JObject();
+                argument[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_INTEGER;
+                argument[JalriDexConstants.METHOD_ARGUMENT_VALUE] = (int)screenId;
+                methodArguments.Add(argument);
 
                 rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_SHOW_SCREEN;
                 rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
@@ -742,10 +742,10 @@ namespace com.welvinor.taltalix.core.Services
                 TaltalixClassDefinitions.Instance.LoadLocalClassDefinitions(TaltalixClassDefinitions.EClassDefintionConfiguration.eClassDefinitionConfigurationAsSender);
                 JObject localdefinitions = TaltalixClassDefinitions.Instance.supportedLocalDefinitionsToJSONObject();
 
-                JObject scrJson = new JObject();
-                scrJson[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_JSON_OBJECT;
-                scrJson[JalriDexConstants.METHOD_ARGUMENT_VALUE] = localdefinitions;
-                methodArguments.Add(scrJson);
+                JObject argument = new JObject();
+                argument[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_JSON_OBJECT;
+                argument[JalriDexConstants.METHOD_ARGUMENT_VALUE] = localdefinitions;
+                methodArguments.Add(argument);
 
                 rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_EXCHANGE_CLASS_DEFINITIONS;
                 rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
@@ -793,10 +793,10 @@ namespace com.welvinor.taltalix.core.Services
                 JObject rootObject = new JObject();
                 JArray methodArguments = new JArray();
 
-                JObject scrJson = new JObject();
-                scrJson[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_STRING;
-                scrJson[JalriDexConstants.METHOD_ARGUMENT_VALUE] = replicationObject.ToJSON();
-                methodArguments.Add(scrJson);
+                JObject argument = new JObject();
+                argument[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_STRING;
+                argument[JalriDexConstants.METHOD_ARGUMENT_VALUE] = replicationObject.ToJSON();
+                methodArguments.Add(argument);
 
                 rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_SEND_OBJECT;
                 rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
@@ -821,10 +821,10 @@ namespace com.welvinor.taltalix.core.Services
                 JObject rootObject = new JObject();
                 JArray methodArguments = new JArray();
 
-                JObject messageObject = new JObject();
-                messageObject[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_JSON_OBJECT;
-                messageObject[JalriDexConstants.METHOD_ARGUMENT_VALUE] = progressSetup.ToJSON();
-                methodArguments.Add(messageObject);
+                JObject argument = new JObject();
+                argument[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_JSON_OBJECT;
+                argument[JalriDexConstants.METHOD_ARGUMENT_VALUE] = progressSetup.ToJSON();
+                methodArguments.Add(argument);
 
                 rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_TRANSFER_MANIFEST;
                 rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
@@ -872,10 +872,10 @@ namespace com.welvinor.taltalix.core.Services
                 JObject rootObject = new JObject();
                 JArray methodArguments = new JArray();
 
-                JObject scrString = new JObject();
-                scrString[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_INTEGER;
-                scrString[JalriDexConstants.METHOD_ARGUMENT_VALUE] = selectedPictureIndex;
-                methodArguments.Add(scrString);
+                JObject argument = new JObject();
+                argument[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_INTEGER;
+                argument[JalriDexConstants.METHOD_ARGUMENT_VALUE] = selectedPictureIndex;
+                methodArguments.Add(argument);
 
                 rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_COMPLETE_PICTURE_PAIRING;
                 rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
@@ -906,10 +906,10 @@ namespace com.welvinor.taltalix.core.Services
                     JArray methodArguments = new JArray();
 
                     //Add the parameter
-                    JObject messageObject = new JObject();
-                    messageObject[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_INTEGER;
-                    messageObject[JalriDexConstants.METHOD_ARGUMENT_VALUE] = pictureIndex;
-                    methodArguments.Add(messageObject);
+                    JObject argument = new JObject();
+                    argument[JalriDexConstants.METHOD_ARGUMENT_TYPE] = JalriDexConstants.METHOD_ARGUMENT_PRIMATIVE_TYPE_INTEGER;
+                    argument[JalriDexConstants.METHOD_ARGUMENT_VALUE] = pictureIndex;
+                    methodArguments.Add(argument);
 
                     rootObject[JalriDexConstants.METHOD_NAME] = JalriDexConstants.METHOD_NAME_START_PICTURE_PAIRING;
                     rootObject[JalriDexConstants.METHOD_ARGUMENTS] = methodArguments;
