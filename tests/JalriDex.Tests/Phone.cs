@@ -18,17 +18,17 @@ using Xunit.Abstractions;
 using Xunit.Sdk;
 
 // The engine is a set of singletons bound to fixed ports: one phone for the whole run, one test at a time,
-// in the order of their names (discovery before the tests whose messages stop the broadcasts).
+// in the order they are written (discovery before the tests whose messages stop the broadcasts).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
-[assembly: TestCaseOrderer("JalriDex.Tests.ByName", "JalriDex.Tests")]
+[assembly: TestCaseOrderer("JalriDex.Tests.InWrittenOrder", "JalriDex.Tests")]
 
 namespace JalriDex.Tests
 {
-    public class ByName : ITestCaseOrderer
+    public class InWrittenOrder : ITestCaseOrderer
     {
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
         {
-            return testCases.OrderBy(testCase => testCase.TestMethod.Method.Name, StringComparer.Ordinal);
+            return testCases.OrderBy(testCase => ((IReflectionMethodInfo)testCase.TestMethod.Method).MethodInfo.MetadataToken);
         }
     }
 

@@ -6,7 +6,7 @@ using Xunit;
 namespace JalriDex.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: how a received contact is read, and what a peer's definitions make supported.
+    /// The rules the app rests on: how a received contact is read, and what a peer's definitions make supported.
     /// </summary>
     public class RuleTests
     {

@@ -21,15 +21,15 @@ using Xunit;
 namespace JalriDex.Tests
 {
     /// <summary>
-    /// One test a job, through the engine as the app joins it: TaltalixReplicationClient, its listeners, the managers.
+    /// One test for each thing the app does, through the engine as the app joins it: TaltalixReplicationClient, its listeners, the managers.
     /// </summary>
-    public class JobTests
+    public class AppTests
     {
         private static readonly IPAddress MulticastGroup = IPAddress.Parse("224.0.1.1");
         private const string ConnectionLost = "deviceDiscoveryUpdate null eDeviceDiscoveryChangeTypeGroupLeft";
 
         [Fact]
-        public void Job1_Discovery_AddsAPeersBroadcastOnceAndPassesOverItsOwn()
+        public void Discovery_AddsAPeersBroadcastOnceAndPassesOverItsOwn()
         {
             string myUuid = Phone.Client.getMyDevice().uuid;
             using (UdpClient udp = new UdpClient())
@@ -79,7 +79,7 @@ namespace JalriDex.Tests
         }
 
         [Fact]
-        public void Job2_PicturePairing_BothWays()
+        public void PicturePairing_BothWays()
         {
             TaltalixPicturePairManager pairing = TaltalixPicturePairManager.Instance;
 
@@ -183,7 +183,7 @@ namespace JalriDex.Tests
         }
 
         [Fact]
-        public void Job3_ClassDefinitions_AsReceiverAndAsSender()
+        public void ClassDefinitions_AsReceiverAndAsSender()
         {
             TaltalixClassDefinitions definitions = TaltalixClassDefinitions.Instance;
             using (Peer peer = Peer.Connect())
@@ -227,7 +227,7 @@ namespace JalriDex.Tests
         }
 
         [Fact]
-        public void Job4_TransferManifest_SentReceivedAndAcknowledged()
+        public void TransferManifest_SentReceivedAndAcknowledged()
         {
             TaltalixProgressSetupList manifest = new TaltalixProgressSetupList();
             manifest.AddTransferringItem("Contacts", 3, 2);
@@ -273,7 +273,7 @@ namespace JalriDex.Tests
         }
 
         [Fact]
-        public void Job5_SendingContacts_OneAPerAcknowledgementThenCompleteOrCancelled()
+        public void SendingContacts_OneAPerAcknowledgementThenCompleteOrCancelled()
         {
             File.WriteAllBytes(Path.Combine(Phone.Home, "ann.jpg"), Phone.Jpeg());
             File.WriteAllText(Path.Combine(Phone.Home, "contacts.json"), @"[
@@ -358,7 +358,7 @@ namespace JalriDex.Tests
         }
 
         [Fact]
-        public void Job6_ReceivingContacts_SavedInTheContactStore()
+        public void ReceivingContacts_SavedInTheContactStore()
         {
             byte[] picture = Phone.Jpeg();
             JObject contact = new JObject
@@ -432,7 +432,7 @@ namespace JalriDex.Tests
         }
 
         [Fact]
-        public void Job7_PeerRequests_AnsweredAndSent()
+        public void PeerRequests_AnsweredAndSent()
         {
             using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
             using (IsolatedStorageFileStream file = storage.CreateFile("jalridex-test.bin"))
@@ -495,7 +495,7 @@ namespace JalriDex.Tests
         }
 
         [Fact]
-        public void Job8_WiFi_FollowsThePhonesNetwork()
+        public void WiFi_FollowsThePhonesNetwork()
         {
             string network = Environment.GetEnvironmentVariable("PHONE_WIFI");
             TextWriter console = Console.Out;
@@ -522,7 +522,7 @@ namespace JalriDex.Tests
         }
 
         [Fact]
-        public void Job9_Resources_ComeFromTheEmbeddedResource()
+        public void Resources_ComeFromTheEmbeddedResource()
         {
             Assert.Equal("No Wi-Fi", AppResources.NoWiFiDialogTitle);
             Assert.Equal("LeftToRight", AppResources.ResourceFlowDirection);
